@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Oblerio
+{
+	public class CaptureTheFlagReconnectParams : MonoBehaviour
+	{
+		public RoomObjectID TeamID;
+	}
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Oblerio
+{
+    /// <summary>
+    /// Dominate session subtype with no changes.
+    /// </summary>
+    public class Dominate01GameSession : DominateGameSession
+    {
+    }
+}

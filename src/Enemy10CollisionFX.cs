@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Oblerio {
+	/// <summary>
+	/// Empty component.
+	/// </summary>
+	public class Enemy10CollisionFX : MonoBehaviour {
+	}
+}

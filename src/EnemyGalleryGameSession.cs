@@ -1,0 +1,9 @@
+namespace Oblerio
+{
+    /// <summary>
+    /// Gallery session with no extra state.
+    /// </summary>
+    public class EnemyGalleryGameSession : GameSession
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace Oblerio
+{
+	public class FpsCounterSpawner : StaticPrefabSpawner<FpsCounter>
+	{
+
+	}
+
+}

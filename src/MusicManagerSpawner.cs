@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Oblerio
+{
+	public class MusicManagerSpawner : StaticPrefabSpawner<MusicManager>
+	{
+		
+	}
+}

@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace Oblerio
+{
+	public class NetworkConnectionMessageHandlers : Dictionary<NetworkMessageType, NetworkConnectionMessage>
+	{
+	}
+}

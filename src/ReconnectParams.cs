@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace Oblerio
+{
+	public class ReconnectParams : MonoBehaviour
+	{
+		void Start()
+		{
+			DontDestroyOnLoad(gameObject);
+		}
+	}
+}

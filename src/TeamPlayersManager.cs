@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Oblerio
+{
+	public class TeamPlayersManager : PlayersManager
+	{
+	}
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace Oblerio
+{
+/// <summary>
+/// Uses PlayerCamera unchanged, with no input toggling.
+/// </summary>
+public class VivePlayerCamera : PlayerCamera {
+}
+}
