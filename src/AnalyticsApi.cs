@@ -105,7 +105,7 @@ namespace Oblerio
                 }
             }
 
-            LogEvent(object_name, event_name, param);
+            LogEvent(object_name, event_name, (JSONNode)param);
         }
 
         public static void LogEvent(string object_name, string event_name)

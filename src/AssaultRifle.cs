@@ -106,7 +106,7 @@ namespace Oblerio {
         {
 
             Debug.Log("ShootAssaultRifleEmpty");
-            LogUI.Write("ShootAssaultRifleEmpty");
+            HudLogCanvas.Write("ShootAssaultRifleEmpty");
             PlaySound(EmptySounds);
         }
 

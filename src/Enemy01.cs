@@ -182,7 +182,7 @@ namespace Oblerio
                 return false;
 
 
-            if (source_type == HitSourceType.Player)
+            if (source_type == HitSourceType.PlayerShoot)
                 hit_marker.Hit();
             PoolManager.Pool(HitPrefabName, point, Quaternion.identity, 0.2f);
 

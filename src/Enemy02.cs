@@ -179,7 +179,7 @@ namespace Oblerio
             // While closed, hits do nothing. The shield sound plays only for player hits.
             if (!is_open)
             {
-                if (source_type == HitSourceType.Player)
+                if (source_type == HitSourceType.PlayerShoot)
                     SoundManager.PlayRandom(audio, ShieldHits);
                 return false;
             }
@@ -189,7 +189,7 @@ namespace Oblerio
             // Already dead, so further hits neither subtract health nor trigger death again.
             if (Health <= 0)
                 return false;
-            if (source_type == HitSourceType.Player)
+            if (source_type == HitSourceType.PlayerShoot)
             {
                 Health = Health - amount;
                 hit_marker.Hit();

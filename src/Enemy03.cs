@@ -163,7 +163,7 @@ namespace Oblerio
         {
             if (Health <= 0)
                 return false;
-            if (source_type == HitSourceType.Player)
+            if (source_type == HitSourceType.PlayerShoot)
             {
                 Health = Health - amount;
                 hit_marker.Hit();

@@ -139,7 +139,7 @@ namespace Oblerio
         {
             if (Health <= 0)
                 return false;
-            if (source_type == HitSourceType.Player)
+            if (source_type == HitSourceType.PlayerShoot)
             {
                 Health = Health - amount;
                 // The hit marker shows only for player hits that do not kill.

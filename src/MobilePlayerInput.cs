@@ -93,3 +93,96 @@ namespace Oblerio {
 		}
 	}
 }
+
+namespace Oblerio {
+	/// <summary>
+	/// One key, mouse button or calibrated gamepad button, refreshed once a frame by
+	/// MobilePlayerInput.
+	/// </summary>
+	public class DeviceButton {
+		public bool IsPressed;
+		public bool WasPressed;
+
+		readonly System.Func<bool> read;
+
+		public DeviceButton(System.Func<bool> read) {
+			this.read = read;
+		}
+
+		public void Refresh() {
+			bool pressed = read();
+			WasPressed = pressed && !IsPressed;
+			IsPressed = pressed;
+		}
+	}
+
+	/// <summary>
+	/// Mobile input: actions made of device buttons and axes read from Unity's Input. Each frame
+	/// the buttons are refreshed first, then every action is updated.
+	/// </summary>
+	public class MobilePlayerInput :PlayerInput {
+		Dictionary<string, DeviceButton> device_buttons;
+		List<PlayerInputAction> input_actions;
+
+		protected virtual void Awake() {
+			device_buttons = new Dictionary<string, DeviceButton>();
+			input_actions = new List<PlayerInputAction>();
+		}
+
+		protected void AddAction(string name, Mouse[] mouse, KeyCode[] keyboard, object touch, InputControlType[] gamepad) {
+			var action = new MobilePlayerInputAction(mouse, keyboard, gamepad);
+			actions.Add(name, action);
+			input_actions.Add(action);
+		}
+
+		protected void AddAxis(string name, string unity_axis) {
+			var axis = new MobilePlayerInputAxis(unity_axis);
+			actions.Add(name, axis);
+			input_actions.Add(axis);
+		}
+
+		protected void Done() {
+			foreach (var action in input_actions) {
+				var mobile_action = action as MobilePlayerInputAction;
+				if (mobile_action != null)
+					mobile_action.Init(this);
+			}
+		}
+
+		public DeviceButton GetButton(Mouse button) {
+			int index = button == Mouse.LeftButton ? 0 : 1;
+			return GetButton("mouse " + index, () => Input.GetMouseButton(index));
+		}
+
+		public DeviceButton GetButton(KeyCode key) {
+			return GetButton(key.ToString(), () => Input.GetKey(key));
+		}
+
+		/// <summary>
+		/// A gamepad control reads the key calibrated for it; without one it is never pressed.
+		/// </summary>
+		public DeviceButton GetButton(InputControlType control) {
+			return GetButton(control.ToString(), () => {
+				KeyCode key;
+				return GamepadMapping.GetCurrentMapping().Buttons.TryGetValue(control, out key) && Input.GetKey(key);
+			});
+		}
+
+		DeviceButton GetButton(string name, System.Func<bool> read) {
+			DeviceButton button;
+			if (!device_buttons.TryGetValue(name, out button)) {
+				button = new DeviceButton(read);
+				device_buttons.Add(name, button);
+			}
+			return button;
+		}
+
+		void Update() {
+			foreach (var button in device_buttons.Values)
+				button.Refresh();
+
+			foreach (var action in input_actions)
+				action.Update();
+		}
+	}
+}

@@ -92,7 +92,7 @@ namespace Oblerio
 
             writer.SeekZero();
             // For direct messages, instead of an UID we specify the player id
-            writer.Write((byte)0);
+            ((NetworkWriter)writer).Write((byte)0);
             writer.Write(player_id);
             writer.Write((byte)type);
             

@@ -5,16 +5,22 @@ using Object = UnityEngine.Object;
 namespace Oblerio
 {
     /// <summary>
-    /// Fires OnDestroyEvent once when OnDead is called, then drops every listener.
+    /// Fires OnDestroy once when OnDead is called, then drops every listener. The target is
+    /// dead when it leaves play: disabled, deactivated or destroyed.
     /// </summary>
-    public class OnDestroyObject : MonoBehaviour {
+    public class DestroyTarget : MonoBehaviour {
 
-        public event Action<OnDestroyObject> OnDestroyEvent;
+        public event Action<DestroyTarget> OnDestroy;
 
         public void OnDead()
         {
-            if (OnDestroyEvent != null) OnDestroyEvent(this);
-            OnDestroyEvent = null;
+            if (OnDestroy != null) OnDestroy(this);
+            OnDestroy = null;
+        }
+
+        void OnDisable()
+        {
+            OnDead();
         }
     }
 }

@@ -39,7 +39,7 @@ namespace Oblerio
 
 		public bool ApplyHit(int source_id, HitSourceType source_type, Vector3 source, Vector3 direction, Vector3 point, int amount)
 		{
-			if(source_type != HitSourceType.Player)
+			if(source_type != HitSourceType.PlayerShoot)
 				return false;
 
 			var message = net.InitWriter(NetworkMessageType.ApplyHit);

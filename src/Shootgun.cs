@@ -159,12 +159,12 @@ namespace Oblerio {
         }
 
 		void OnRemoteShoot (PlayerInfo pi, NetworkMessageType type, TpsNetworkReader reader) {
-			LogUI.Write("ShootShootgun");
+			HudLogCanvas.Write("ShootShootgun");
 			StartCoroutine(Shoot(reader));
 		}
 
         void OnRemoteEmpty(PlayerInfo pi, NetworkMessageType type, TpsNetworkReader reader)
-        {   LogUI.Write("ShootShootgunEmpty");
+        {   HudLogCanvas.Write("ShootShootgunEmpty");
             
             PlaySound(EmptySounds);
         }

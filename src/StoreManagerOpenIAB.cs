@@ -240,7 +240,7 @@ namespace Oblerio
             var param = new JSONClass();
             param["device"] = DeviceInfo.Value;
             param["purchase"] = PurchaseToJSON(purchase);
-            AnalyticsApi.LogEvent(gameObject.name, "oiab.purchaseSucceeded", param);
+            AnalyticsApi.LogEvent(gameObject.name, "oiab.purchaseSucceeded", (JSONNode)param);
 
             OpenIAB.queryInventory(StoreManager.SKUs);
 

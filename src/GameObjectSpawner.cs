@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Oblerio
+{
+	public class GameObjectSpawner : MonoBehaviour
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace Oblerio
+{
+	public class NetworkPointPickup : NetworkPickup
+	{
+	}
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Oblerio
+{
+	/// <summary>
+	/// Marks a pickup's physics box; the ammo spawners disable it while the pickup waits frozen.
+	/// </summary>
+	public class PhysicsBox : MonoBehaviour
+	{
+	}
+}

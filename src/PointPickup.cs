@@ -1,0 +1,6 @@
+namespace Oblerio
+{
+	public class PointPickup : BasePickup
+	{
+	}
+}

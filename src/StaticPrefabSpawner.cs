@@ -1,0 +1,28 @@
+using UnityEngine;
+
+namespace Oblerio
+{
+	/// <summary>
+	/// Keeps one T in the game: Awake reuses the T that exists, else spawns it from Prefab.
+	/// </summary>
+	public class StaticPrefabSpawner<T> : MonoBehaviour where T : Component
+	{
+		public GameObject Prefab;
+
+		void Awake()
+		{
+			if (FindObjectOfType<T>() == null)
+				Spawn();
+		}
+
+		/// <summary>
+		/// Instantiates Prefab and returns its T; a subclass may spawn nothing and return null.
+		/// </summary>
+		protected virtual T Spawn()
+		{
+			var inst = (GameObject)Instantiate(Prefab, Vector3.zero, Quaternion.identity);
+			inst.name = Prefab.name;
+			return inst.GetComponent<T>();
+		}
+	}
+}
