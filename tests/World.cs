@@ -17,6 +17,9 @@ using Xunit;
 public abstract class World : IDisposable
 {
 	protected readonly List<string> Log = new List<string>();
+	protected readonly List<string> Exceptions = new List<string>();
+	/// <summary>Tests of error paths where the game itself throws set this; otherwise an exception fails the test.</summary>
+	protected bool ExceptionsExpected;
 
 	protected World()
 	{
@@ -39,12 +42,17 @@ public abstract class World : IDisposable
 		SessionState.Data = new SimpleJSON.JSONClass();
 		StoreManager.BillingReady = StoreManager.BillingSupported = false;
 		typeof(GamepadMapping).GetField("mappings", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-		Application.logMessageReceived += (condition, stack, type) => Log.Add(condition);
+		Application.logMessageReceived += (condition, stack, type) =>
+		{
+			Log.Add(condition);
+			if (type == LogType.Exception) Exceptions.Add(condition + "\n" + stack);
+		};
 	}
 
 	public virtual void Dispose()
 	{
 		Host.Reset();
+		if (!ExceptionsExpected) Assert.Empty(Exceptions);
 	}
 
 	/// <summary>Loads a scene whose objects the builder makes; they awake together when it returns.</summary>

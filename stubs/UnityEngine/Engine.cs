@@ -530,6 +530,26 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>As Unity's serializer does, a new script's serialized class, array and list fields are never null.</summary>
+		internal static void FillSerialized(object target)
+		{
+			for (Type t = target.GetType(); t != null && !skip_bases.Contains(t); t = t.BaseType)
+			{
+				if (t.Assembly == typeof(Engine).Assembly) return;
+				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (!Serialized(f) || f.GetValue(target) != null || typeof(Object).IsAssignableFrom(f.FieldType) || f.FieldType == typeof(string)) continue;
+					if (f.FieldType.IsArray) f.SetValue(target, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+					else if (!f.FieldType.IsValueType)
+					{
+						object value = Activator.CreateInstance(f.FieldType, true);
+						f.SetValue(target, value);
+						if (!f.FieldType.IsGenericType) FillSerialized(value);
+					}
+				}
+			}
+		}
+
 		static bool Serialized(FieldInfo f)
 		{
 			if (f.IsStatic || f.IsNotSerialized || f.IsInitOnly) return false;
