@@ -27,5 +27,11 @@ namespace Oblerio
 
             base.Release();
         }
+
+        protected override void ColliderWithPlayer(GameObject other)
+        {
+            other.GetComponent<WeaponManagerLocal>().AddAmmo(AmmoCount);
+            base.ColliderWithPlayer(other);
+        }
     }
 }

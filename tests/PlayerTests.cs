@@ -160,6 +160,205 @@ public class PlayerTests : MissionWorld
 		Wait(2);
 		Assert.InRange(root.transform.localPosition.z, 0, 0.1f);
 	}
+
+	[Fact]
+	public void EachWeaponShootsTheAimWithItsDamageAndAmmoAndTheCanvasShowsTheActiveOne()
+	{
+		Mission<SP01GameSession>(s => s.AmmoCount = 8);
+		Player.Camera.DisableInput();
+		var target = Box("Target", new Vector3(0, 1, 10), new Vector3(6, 6, 1)).gameObject.AddComponent<Target>();
+		var canvas = new GameObject("WeaponsCanvas").AddComponent<WeaponsCanvas>();
+		canvas.Weapons = Player.Shoot;
+		canvas.ActiveColor = Color.red;
+		canvas.GamepadIcon = new GameObject("GamepadIcon");
+		canvas.Icons = Enumerable.Range(0, 3).Select(i => new GameObject("Icon").AddComponent<Image>()).ToArray();
+		((Shootgun)Player.Shoot.Weapons[2]).Spread = 0.05f;
+		Wait(0.5f);
+
+		void Shoot()
+		{
+			Host.SetMouseButton(0, true);
+			Host.Step();
+			Host.SetMouseButton(0, false);
+			Wait(0.3f);
+		}
+		void Switch()
+		{
+			Host.SetKey(KeyCode.Q, true);
+			Host.Step();
+			Host.SetKey(KeyCode.Q, false);
+			Host.Step();
+		}
+
+		Shoot();
+		Assert.Equal(new[] { (HitSourceType.PlayerShoot, 1) }, target.Hits);
+		Assert.Equal(7, Player.Shoot.AmmoCount);
+		Assert.Contains(Object.FindObjectsOfType<PoolItem>(), item => item.name == "Hit");
+
+		Switch();
+		Assert.IsType<HeavyRifle>(Player.Shoot.CurrentWeapon);
+		Assert.Equal(Color.red, canvas.Icons[1].color);
+		Assert.True(canvas.Icons[1].enabled);
+		Shoot();
+		Assert.Equal((HitSourceType.PlayerShoot, 6), target.Hits.Last());
+		Assert.Equal(2, Player.Shoot.AmmoCount);
+
+		Switch();
+		Shoot();
+		Assert.Equal(new[] { (HitSourceType.PlayerShoot, 2), (HitSourceType.PlayerShoot, 2) }, target.Hits.Skip(2));
+		Assert.Equal(0, Player.Shoot.AmmoCount);
+		Assert.False(Player.Camera.Aim.gameObject.activeSelf);
+
+		int plays = Player.Shoot.AudioSource.plays;
+		Shoot();
+		Assert.Equal(4, target.Hits.Count);
+		Assert.Equal(plays + 1, Player.Shoot.AudioSource.plays);
+		Switch();
+		Assert.IsType<AssaultRifle>(Player.Shoot.CurrentWeapon);
+		Wait(1.1f);
+		Assert.False(canvas.Icons[0].enabled);
+	}
+
+	static GameObject AmmoPrefab()
+	{
+		var prefab = Pooled("AmmoPickup", typeof(SphereCollider), typeof(Rigidbody), typeof(AmmoPickup), typeof(PhysicsBox));
+		prefab.GetComponent<SphereCollider>().isTrigger = true;
+		prefab.GetComponent<Rigidbody>().isKinematic = true;
+		return prefab;
+	}
+
+	[Fact]
+	public void AnAmmoPickupGivesItsAmmoAndComesBackAfterItsInterval()
+	{
+		AmmoPrefab();
+		AmmoPickupSpawner spawner = null;
+		Mission<SP01GameSession>(s => s.AmmoCount = 5);
+		spawner = new GameObject("AmmoSpawner").AddComponent<AmmoPickupSpawner>();
+		spawner.transform.position = new Vector3(0, 1, 6);
+		spawner.AmmoCount = 30;
+		spawner.Interval = 2;
+		int picked = 0;
+		spawner.OnPickuped += s => picked++;
+		Host.Step();
+		var pickup = Object.FindObjectOfType<AmmoPickup>();
+		Assert.Equal(30, pickup.AmmoCount);
+
+		Player.transform.position = new Vector3(0, 0, 6);
+		Host.Step(2);
+		Assert.Equal(35, Player.Shoot.AmmoCount);
+		Assert.Equal(1, picked);
+		Assert.False(pickup.gameObject.activeSelf);
+		Wait(1);
+		Assert.Null(Object.FindObjectOfType<AmmoPickup>());
+		Wait(1.1f);
+		Assert.Equal(65, Player.Shoot.AmmoCount);
+	}
+
+	[Fact]
+	public void AnEmptyGunBringsAFrozenPickupAndAPickupLeavingThePlayAreaIsReset()
+	{
+		AmmoPrefab();
+		AmmoPickupSpawnerOnEmpty spawner = null;
+		Mission<SP01GameSession>(s =>
+		{
+			s.AmmoCount = 1;
+			spawner = new GameObject("OnEmpty").AddComponent<AmmoPickupSpawnerOnEmpty>();
+			spawner.transform.position = new Vector3(0, 3, 8);
+			spawner.RemoveRigidbody = spawner.RemovePhysicsBox = spawner.SpawnOnLoad = true;
+			Box("Area", new Vector3(0, -20, 0), new Vector3(1000, 10, 1000)).gameObject.AddComponent<BoundingArea>();
+		});
+		Wait(1.1f);
+		Assert.Null(spawner.SpawnedPickup);
+
+		Player.Shoot.ConsumeAmmo(1);
+		var pickup = spawner.SpawnedPickup;
+		Assert.True(pickup.GetComponent<Rigidbody>().isKinematic);
+		Assert.False(pickup.GetComponent<PhysicsBox>().enabled);
+		Wait(1);
+		Assert.Equal(new Vector3(0, 3, 8), pickup.transform.position);
+
+		int resets = 0;
+		var reset_at = Vector3.zero;
+		pickup.OnReset += p =>
+		{
+			resets++;
+			reset_at = p.transform.position;
+		};
+		var body = pickup.GetComponent<Rigidbody>();
+		body.isKinematic = false;
+		body.useGravity = true;
+		pickup.GetComponent<SphereCollider>().isTrigger = false;
+		pickup.transform.position = new Vector3(250, 0, 0);
+		Wait(3);
+		Assert.True(resets > 0);
+		Assert.Equal(new Vector3(0, 3, 8), reset_at);
+
+		pickup.GetComponent<SphereCollider>().isTrigger = true;
+		body.isKinematic = true;
+		pickup.transform.position = new Vector3(0, 1, 8);
+		Player.transform.position = new Vector3(0, 0, 8);
+		Host.Step(2);
+		Assert.Equal(30, Player.Shoot.AmmoCount);
+		Assert.Null(spawner.SpawnedPickup);
+		Assert.False(body.isKinematic);
+		Assert.True(pickup.GetComponent<PhysicsBox>().enabled);
+	}
+
+	[Fact]
+	public void HitsTakeHealthShowTheMarkerAndZeroHealthRaisesDeathOnce()
+	{
+		Pooled("Boom", typeof(Explosion));
+		Mission<SP01GameSession>();
+		var marker = Player.GetComponent<PlayerHitMarker>();
+		int deaths = 0, health = 10;
+		Player.Health.OnPlayerDead += (p, source) => deaths++;
+		Player.Health.OnPlayerHealthChanged += (p, amount) => health = amount;
+
+		var boom = (Explosion)PoolManager.Pool("Boom", new Vector3(0, 1, 3), Quaternion.identity);
+		Assert.Equal(7, health);
+		Assert.Same(marker.HitMaterial, marker.HitRenderers[0].material);
+		Host.Step(10);
+		Assert.NotSame(marker.HitMaterial, marker.HitRenderers[0].material);
+
+		var laser = Box("Laser", new Vector3(0, 1, 5), Vector3.one, trigger: true).gameObject.AddComponent<LaserDamage>();
+		Player.transform.position = new Vector3(0, 0, 5);
+		Host.Step(2);
+		Assert.Equal(0, health);
+		Assert.Equal(1, deaths);
+		Assert.False(Player.Health.ApplyHit(0, HitSourceType.EnemyShoot, Vector3.zero, Vector3.zero, Vector3.zero, 1));
+		Assert.Equal(1, deaths);
+	}
+
+	[Fact]
+	public void ADeadPlayerRespawnsAtASpawnPointWithHealthAndAmmoBack()
+	{
+		Mission<SP01GameSession>(s => s.AmmoCount = 12);
+		var point = GameObject.FindGameObjectWithTag("SpawnPoint").transform;
+		point.position = new Vector3(5, 0, 5);
+		Player.transform.position = new Vector3(-5, 0, -5);
+		Player.Shoot.ConsumeAmmo(10);
+
+		Player.Health.ApplyHit(0, HitSourceType.EnemyShoot, Vector3.zero, Vector3.zero, Vector3.zero, 10);
+		Assert.Contains(Object.FindObjectsOfType<PoolItem>(), item => item.name == "Explosion-01");
+		Assert.False(Player.BodyCollider.enabled);
+		Assert.False(Player.BodyModel.gameObject.activeSelf);
+		Wait(1.2f);
+		Assert.DoesNotContain(Object.FindObjectsOfType<PoolItem>(), item => item.name == "Explosion-01");
+		Wait(2);
+		Assert.Equal(new Vector3(5, 0, 5), Player.transform.position);
+		Assert.False(Player.BodyCollider.enabled);
+		Wait(0.6f);
+		Assert.True(Player.BodyCollider.enabled);
+		Assert.Equal(10, Player.Health.HealthAmount);
+		Assert.Equal(12, Player.Shoot.AmmoCount);
+	}
+
+	[Fact]
+	public void WithoutASpawnPointTheRespawnLogsItsError()
+	{
+		Mission<SP01GameSession>(spawn_point: false);
+		Assert.Contains("[PlayerSpawnPosition] no Spawn Point", Log);
+	}
 }
 
 /// <summary>A target that records the hits it takes.</summary>

@@ -411,7 +411,8 @@ namespace UnityEngine
 
 		// ---- scenes ----
 
-		internal static void RunSceneLoad()
+		/// <summary>Loads the pending scene; as in Unity, the first scene of the run gets no OnLevelWasLoaded.</summary>
+		internal static void RunSceneLoad(bool first = false)
 		{
 			if (pending_scene == null) return;
 			string name = pending_scene;
@@ -440,7 +441,7 @@ namespace UnityEngine
 				}
 				loaded.Clear();
 			}
-			Broadcast("OnLevelWasLoaded", Host.build_order.IndexOf(name));
+			if (!first) Broadcast("OnLevelWasLoaded", Host.build_order.IndexOf(name));
 		}
 
 		// ---- find and instantiate ----

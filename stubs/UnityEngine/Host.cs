@@ -199,7 +199,7 @@ namespace UnityEngine
 		public static void LoadScene(string name)
 		{
 			Engine.pending_scene = name;
-			Engine.RunSceneLoad();
+			Engine.RunSceneLoad(true);
 		}
 	}
 }
