@@ -1,0 +1,31 @@
+using Oblerio;
+using RemoteControl;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>Remote control (shared/jobs.md section 8) against the remote-control server stand-in.</summary>
+public class RemoteControlTests : World
+{
+	[Fact]
+	public void TheServerHearsTheDeviceAndSwitchesItsScene()
+	{
+		Host.RegisterScene("Menu", () => Make<Camera>("MenuCamera"));
+		Scene(() => Make<RemoteControlConnection>("RemoteControl").gameObject.AddComponent<RemoteControlMonitor>());
+		var server = new RemoteControlServer();
+		Assert.True(server.Start(RemoteControlServer.DefaultPort));
+		StepUntil(() => { server.Poll(); return server.Log.Count == 3; });
+		Assert.Equal(new[] { "1 | connected", "1 | ClientInfo | Desktop stand-in | 1.0", "1 | SceneLoaded | Test" }, server.Log);
+
+		server.SendChangeScene("Menu");
+		StepUntil(() => { server.Poll(); return server.Log.Count == 5; });
+		Assert.Equal(new[] { "1 | sent ChangeScene | Menu", "1 | SceneLoaded | Menu" }, server.Log.GetRange(3, 2));
+		Assert.Equal("Menu", SceneManager.GetActiveScene().name);
+		Assert.Contains("RemoteControl | ChangeScene | Menu", Log);
+		Assert.NotNull(Object.FindObjectOfType<Camera>());
+		Assert.NotNull(Object.FindObjectOfType<RemoteControlMonitor>());
+
+		server.Send(NetworkMessageType.StartMatch, "");
+		StepUntil(() => Log.Contains("RemoteControl | MessageHandler not defined | StartMatch"));
+	}
+}
