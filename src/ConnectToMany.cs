@@ -3,11 +3,13 @@ using UnityEngine;
 namespace Oblerio
 {
     /// <summary>
-    /// Test component that opens a NetworkSocket to two fixed endpoints and polls it every frame.
+    /// Test component that opens a NetworkSocket to its endpoints (Addresses on Port) and polls it every frame.
     /// </summary>
     public class ConnectToMany : MonoBehaviour
     {
         public NetworkSocket Socket;
+        public string[] Addresses = { "192.168.11.20", "203.0.113.21" };
+        public int Port = 10422;
         
         void Start()
         {
@@ -15,8 +17,8 @@ namespace Oblerio
             Socket.OnConnection += Socket_OnConnection;
             Socket.Init();
 
-            Socket.Connect("192.168.11.20", 10422);
-            Socket.Connect("203.0.113.21", 10422);
+            foreach (var address in Addresses)
+                Socket.Connect(address, Port);
         }
         
         void Socket_OnConnection(NetworkConnection connection)
