@@ -359,6 +359,147 @@ public class PlayerTests : MissionWorld
 		Mission<SP01GameSession>(spawn_point: false);
 		Assert.Contains("[PlayerSpawnPosition] no Spawn Point", Log);
 	}
+
+	[Fact]
+	public void TheExitCompletesTheMissionOnceAndKeepsTheBestTime()
+	{
+		Sound("Exit");
+		MissionExit exit = null;
+		var session = Mission<SP01GameSession>(s =>
+		{
+			exit = Box("Exit", new Vector3(0, 1, 10), new Vector3(2, 2, 2), trigger: true).gameObject.AddComponent<MissionExit>();
+			exit.Image = Make<Image>();
+			exit.Color1 = Color.white;
+			exit.Color2 = Color.red;
+			exit.SoundName = "Exit";
+		});
+		Assert.Equal(Color.white, exit.Image.color);
+		Wait(5);
+		var player = Player;
+		player.transform.position = new Vector3(0, 0, 10);
+		Host.Step();
+		Assert.Equal(Color.red, exit.Image.color);
+		Assert.False(player.Move.enabled);
+		Assert.False(player.Camera.Aim.gameObject.activeSelf);
+		session.Complete();
+		Host.Step();
+
+		Assert.Single(Log, "[AnalyticsApi] level.complete");
+		Assert.Equal("MissionComplete", Application.loadedLevelName);
+		var param = Object.FindObjectOfType<MissionCompleteParams>();
+		Assert.Equal("Test", param.Level);
+		Assert.InRange(param.Time, 5, 5.2f);
+		Assert.Equal("0:05", MissionTimer.GetLevelTimeString("Test", "-"));
+		Assert.Equal("-", MissionTimer.GetLevelTimeString("Other", "-"));
+		Assert.Contains("\"level\":\"Test\"", PlayerPrefs.GetString("game.level.time"));
+
+		MissionTimer.SetLevelTime("Test", 9);
+		Assert.Equal("0:05", MissionTimer.GetLevelTimeString("Test", "-"));
+		MissionTimer.SetLevelTime("Test", 3);
+		Assert.Equal("0:03", MissionTimer.GetLevelTimeString("Test", "-"));
+	}
+
+	[Fact]
+	public void GameOverHidesTheBodyAndLoadsGameOver()
+	{
+		var session = Mission<SP01GameSession>();
+		session.GetComponent<GameOverSequence>().Exec(Player);
+		Assert.False(Player.BodyCollider.enabled);
+		Wait(2.9f);
+		Assert.Equal("Test", Application.loadedLevelName);
+		Wait(0.2f);
+		Assert.Equal("GameOver", Application.loadedLevelName);
+	}
+
+	[Fact]
+	public void PauseStopsTimeAndShowsTheMenuUntilBackOrTheResumeButton()
+	{
+		UnpauseMenuButton resume = null;
+		Mission<SP01GameSession>(s =>
+		{
+			var menu = Host.Prefab("PauseMenu", typeof(PauseMenu), typeof(AlignMenuCamera));
+			var spawn = Host.Prefab("MenuCameraSpawn", typeof(CameraSpawn));
+			spawn.GetComponent<CameraSpawn>().Type = CameraSpawn.CameraType.Standart;
+			menu.GetComponent<PauseMenu>().CameraSpawnPrefab = spawn.GetComponent<CameraSpawn>();
+			Child(menu, "Resume", new Vector3(0, 0, 5), typeof(BoxCollider), typeof(Image), typeof(UnpauseMenuButton));
+			Make<PauseMenuSpawn>().Prefab = menu;
+		});
+		var pause = Object.FindObjectOfType<PauseMenu>();
+		resume = pause.transform.FindChild("Resume").GetComponent<UnpauseMenuButton>();
+		Assert.False(resume.gameObject.activeSelf);
+
+		void Press(KeyCode key)
+		{
+			Host.SetKey(key, true);
+			Host.Step();
+			Host.SetKey(key, false);
+			Host.Step(2);
+		}
+
+		Press(KeyCode.P);
+		Assert.Equal(0, GameTime.Scale);
+		Assert.False(Player.Camera.gameObject.activeSelf);
+		Assert.True(resume.gameObject.activeSelf);
+		var z = Player.transform.position.z;
+		Host.SetKey(KeyCode.W, true);
+		Wait(0.5f);
+		Assert.Equal(z, Player.transform.position.z);
+		Host.SetKey(KeyCode.W, false);
+
+		Press(KeyCode.Escape);
+		Assert.Equal(1, GameTime.Scale);
+		Assert.True(Player.Camera.gameObject.activeSelf);
+		Assert.False(resume.gameObject.activeSelf);
+
+		Press(KeyCode.P);
+		resume.Click();
+		Host.Step(2);
+		Assert.Equal(1, GameTime.Scale);
+		Assert.True(Player.Camera.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void KillsWithinASecondChainIntoACombo()
+	{
+		var enemy = Pooled("Buzzer", typeof(Enemy));
+		Mission<SP01GameSession>(s =>
+		{
+			var counter = Host.Prefab("KillComboCounter", typeof(KillComboCounter));
+			var combo = counter.GetComponent<KillComboCounter>();
+			combo.Canvas = Child(counter, "Canvas", Vector3.zero, typeof(Canvas)).GetComponent<Canvas>();
+			combo.Text = Child(combo.Canvas.gameObject, "Text", Vector3.zero, typeof(Text)).GetComponent<Text>();
+			combo.Colors = new[] { Color.white, Color.red, Color.red, Color.red, Color.red };
+			Make<ComboCounterSpawner>().Prefab = counter;
+			Make<ComboCounterSpawner>("Second").Prefab = counter;
+		});
+		var text = Object.FindObjectOfType<KillComboCounter>().Text;
+		Assert.Single(Object.FindObjectsOfType<KillComboCounter>());
+
+		Enemy Kill()
+		{
+			var e = (Enemy)PoolManager.Pool("Buzzer", new Vector3(0, 1, 5), Quaternion.identity);
+			e.OnDead();
+			Host.Step(5);
+			return e;
+		}
+
+		Kill();
+		Assert.Equal("", text.text);
+		Kill();
+		Assert.Equal("COMBO x2", text.text);
+		Assert.Equal(1, GameTime.Scale);
+		Kill().UseInCombo = false;
+		Assert.Equal("COMBO x3", text.text);
+		Assert.Equal(1 / 3f, GameTime.Scale, 3);
+		Assert.Equal(Color.red, text.color);
+		Host.Step(150);
+		Assert.Equal(1, GameTime.Scale);
+		Kill();
+		Assert.Equal("COMBO x3", text.text);
+		Host.Step(200);
+		Assert.Equal("", text.text);
+		Assert.Contains("[AnalyticsApi] kill.combo", Log);
+	}
 }
 
 /// <summary>A target that records the hits it takes.</summary>
