@@ -21,10 +21,9 @@ namespace Oblerio
             GameObject prefab = null;
 #if UNITY_EDITOR
             prefab = StandalonePrefab;
-#elif UNITY_ANDROID
-			prefab = MobilePrefab;
 #else
-			prefab = StandalonePrefab;
+			// One build serves every platform here, so the Android player is told at run time.
+			prefab = Application.platform == RuntimePlatform.Android ? MobilePrefab : StandalonePrefab;
 #endif
 
             var inst = (GameObject)Instantiate(prefab, Vector3.zero, Quaternion.identity);

@@ -52,12 +52,12 @@ namespace Oblerio
                     accum = 0;
                     frames = 0;
 
-                    AnalyticsApi.LogEvent(gameObject.name, disabled ? "fps.disabled" : "fps.enabled", "fps", fps.ToString(), "device", SystemInfo.deviceModel);
                     if (fps < 35)
                     {
                         disabled = true;
                         DisableDistortion();
                     }
+                    AnalyticsApi.LogEvent(gameObject.name, disabled ? "fps.disabled" : "fps.enabled", "fps", fps.ToString(), "device", SystemInfo.deviceModel);
                 }
             }
         }

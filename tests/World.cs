@@ -43,6 +43,7 @@ public abstract class World : IDisposable
 		SessionState.Data = new SimpleJSON.JSONClass();
 		StoreManager.BillingReady = StoreManager.BillingSupported = false;
 		typeof(GamepadMapping).GetField("mappings", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+		typeof(VolumeSettings).GetField("current_volume_step", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new Dictionary<string, int> { { "MusicVolume", 4 }, { "EffectsVolume", 4 } });
 		Application.logMessageReceived += (condition, stack, type) =>
 		{
 			Log.Add(condition);

@@ -197,7 +197,14 @@ namespace UnityEngine.UI
 
 	public class Image : Graphic
 	{
-		public float fillAmount { get; set; } = 1;
+		float fill = 1;
+
+		/// <summary>Kept within 0..1, as in Unity.</summary>
+		public float fillAmount
+		{
+			get { return fill; }
+			set { fill = Mathf.Clamp01(value); }
+		}
 	}
 
 	public class Text : Graphic

@@ -163,7 +163,7 @@ namespace UnityEngine
 
 		public bool activeInHierarchy
 		{
-			get { return !is_asset && InActiveChain; }
+			get { return InActiveChain && !transform.root.gameObject.is_asset; }
 		}
 
 		internal bool InActiveChain
