@@ -58,6 +58,8 @@ namespace Oblerio
             base.Activate();
             if (is_reused)
             {
+                // Died open: close first, so the restored shields and the lasers match is_open.
+                Close();
                 collider.enabled = true;
                 foreach (var shield in Shields)
                 {

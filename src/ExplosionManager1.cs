@@ -60,9 +60,9 @@ namespace Oblerio
 		void enqueue(ExplodeQueueItem item)
 		{
 			Instance.quene.Enqueue(item);
-			// The first delay is time since the last spawn. With Interval 0.1 and a spawn 0.03 s
-			// ago, it waits 0.03 s.
-			if (coroutine == null) coroutine = StartCoroutine(wait(Time.time - last_time));
+			// The first delay is what is left of Interval since the last spawn. With Interval 0.1
+			// and a spawn 0.03 s ago, it waits 0.07 s.
+			if (coroutine == null) coroutine = StartCoroutine(wait(Interval - (Time.time - last_time)));
 		}
 
 		IEnumerator wait(float delay)

@@ -57,6 +57,7 @@ namespace Oblerio {
 			base.Activate();
 		
 			// Сбрасываем состояние трубы
+			active_pipes = 4;
 			foreach(MissileStation01Pipe pipe in Pipes) {
 				// Brings back pipes destroyed in the last life, with their health reset to
 				// PipeBaseHealth.

@@ -605,6 +605,8 @@ namespace UnityEngine
 			frame++;
 			Time.BeginFrame();
 			before_update?.Invoke();
+			// As Unity's player loop (EarlyUpdate), pending Start calls run before the frame's FixedUpdate.
+			RunStarts();
 			while (Time.NextFixedStep())
 			{
 				RunPhase("FixedUpdate");
