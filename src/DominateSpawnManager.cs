@@ -11,9 +11,10 @@ namespace Oblerio
 
         protected override void Awake()
         {
-            base.Awake();
-
+            // Set first: base.Awake calls back at once when the player body already exists.
             session = GetComponent<DominateGameSession>();
+
+            base.Awake();
         }
 
         protected override Transform GetSpawnPoint()

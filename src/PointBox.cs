@@ -19,6 +19,10 @@ namespace Oblerio
 		{
 			gameObject.SetActive(false);
 
+			// A box without a point (CollectRoom2 does not count it) only breaks.
+			if (string.IsNullOrEmpty(PointPickupPrefabName))
+				return true;
+
 			point = (BasePickup)PoolManager.Pool(PointPickupPrefabName, transform.position, transform.rotation);
 			point.OnPickuped += PointPickuped;
 			return true;

@@ -35,6 +35,7 @@ public abstract class World : IDisposable
 			}
 		}
 		PlayerInput.actions.Clear();
+		Section.AllActive.Clear(); Section.AllVisible.Clear();
 		typeof(MissionTimer).GetField("times", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 		Cardboard.SDK = null;
 		((IDictionary)typeof(EventBus).GetField("subsctibtions", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();

@@ -118,9 +118,15 @@ namespace UnityEngine
 			set { own = value; }
 		}
 
+		/// <summary>The world box around the unit cube taken for the mesh, as Unity bounds a turned or scaled mesh.</summary>
 		public Bounds bounds
 		{
-			get { return new Bounds(transform.position, transform.TransformVector(Vector3.one)); }
+			get
+			{
+				Vector3 x = transform.TransformVector(new Vector3(1, 0, 0)), y = transform.TransformVector(new Vector3(0, 1, 0)), z = transform.TransformVector(new Vector3(0, 0, 1));
+				return new Bounds(transform.position, new Vector3(System.Math.Abs(x.x) + System.Math.Abs(y.x) + System.Math.Abs(z.x),
+					System.Math.Abs(x.y) + System.Math.Abs(y.y) + System.Math.Abs(z.y), System.Math.Abs(x.z) + System.Math.Abs(y.z) + System.Math.Abs(z.z)));
+			}
 		}
 	}
 
