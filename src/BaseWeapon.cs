@@ -72,9 +72,9 @@ namespace Oblerio {
 			PoolItem obj = PoolManager.Pool(HitPrefabName, pos + normal/10f, Quaternion.LookRotation(normal));
 		}
 		protected bool ValidToApplyHit (Collider collider) {
-			// Hits on the local player and on same-team remote players are ignored. RemotePlayer
-			// colliders need a TeamPlayer.
-			return !collider.CompareTag ("Player") && !(collider.CompareTag ("RemotePlayer") && collider.GetComponent<TeamPlayer> ().TeamID == Player.Team.TeamID);
+			// Hits on the local player and on same-team remote players are ignored; outside team
+			// rooms both teams are None, which is no team. RemotePlayer colliders need a TeamPlayer.
+			return !collider.CompareTag ("Player") && !(collider.CompareTag ("RemotePlayer") && Player.Team.TeamID != RoomObjectID.None && collider.GetComponent<TeamPlayer> ().TeamID == Player.Team.TeamID);
 		}
 	}
 }

@@ -52,7 +52,7 @@ namespace Oblerio
             var rot = reader.ReadVector3();
 
             Debug.Log("OnRemoteSpawn: " + gameObject.name + " |" + owner_id + " | " + pos.ToString() + " | " + rot.ToString());
-            SpawnObject(owner_id, pos, rot);            
+            SpawnObject(owner_id, pos, rot).OnReset += Item_OnReset;
         }
 
         void Item_OnReset(BasePickup pickup)

@@ -43,6 +43,10 @@ namespace Oblerio {
 
 		void GameCreated(GameDiscovery.OpenGame game)
 		{
+			var button = Instantiate(ButtonPrefab).GetComponent<StartGameButton>();
+			button.transform.SetParent(transform, false);
+			button.name = game.Name;
+			buttons[game.IP] = button;
 		}
 
 		void GameRemoved(GameDiscovery.OpenGame game)

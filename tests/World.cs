@@ -43,6 +43,7 @@ public abstract class World : IDisposable
 		SessionState.Data = new SimpleJSON.JSONClass();
 		StoreManager.BillingReady = StoreManager.BillingSupported = false;
 		typeof(GamepadMapping).GetField("mappings", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+		typeof(TournamentSetup).GetField("team_id", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, RoomObjectID.None);
 		Application.logMessageReceived += (condition, stack, type) =>
 		{
 			Log.Add(condition);

@@ -28,6 +28,10 @@ public class GameServer
 		public float Yaw;
 		public bool Grounded;
 		public int Kills, Deaths, Points, LastHitter;
+		/// <summary>The last DeviceHealth report: the device's serial and battery percentage, and how many came.</summary>
+		public string Serial;
+		public float Battery;
+		public int HealthReports;
 		/// <summary>Ids of the players this client was sent a PlayerSpawn for (and no DisconnectRemote since).</summary>
 		public readonly HashSet<int> Known = new HashSet<int>();
 	}
@@ -92,19 +96,24 @@ public class GameServer
 		if (host < 0)
 			return false;
 		clock.Start();
-		// The clients listen with key 1, version 7, subversion 7 and connect to the sender; the payload is ignored.
+		// The clients listen with key 1, version 7, subversion 7 and connect to the sender; the payload, the room's name
+		// as a string, is what a LAN games list shows.
 		byte error;
-		NetworkTransport.StartBroadcastDiscovery(host, BroadcastPort, 1, 7, 7, null, 0, 1000, out error);
+		var writer = new NetworkWriter();
+		writer.Write(mode.ToString());
+		byte[] name = writer.ToArray();
+		NetworkTransport.StartBroadcastDiscovery(host, BroadcastPort, 1, 7, 7, name, name.Length, 1000, out error);
 		Print("listening on " + Host.NetworkAddress + ":" + port + ", " + mode + ", " + match_seconds + " s" + (Captures ? ", " + capture_limit + " captures" : ""));
 		return true;
 	}
 
-	/// <summary>Drops every connection and stops answering (the socket stays bound until the transport shuts down).</summary>
+	/// <summary>Drops every connection, stops its broadcast and frees its port.</summary>
 	public void Stop()
 	{
 		byte error;
 		foreach (int connection in connections.Keys.ToList())
 			NetworkTransport.Disconnect(host, connection, out error);
+		NetworkTransport.RemoveHost(host);
 		host = -1;
 	}
 
@@ -162,7 +171,11 @@ public class GameServer
 				case Type.SpawnObject: Drop(c, uid, reader); return;
 				case Type.PickupRequest: Request(c, uid, reader.ReadInt32()); return;
 				case Type.PickupReset: Reset(uid, reader.ReadInt32()); return;
-				case Type.DeviceHealth: return;
+				case Type.DeviceHealth:
+					c.Serial = reader.ReadString();
+					c.Battery = reader.ReadSingle();
+					c.HealthReports++;
+					return;
 			}
 			if (!c.InRoom)
 				return;
@@ -318,12 +331,23 @@ public class GameServer
 			flags.Clear();
 		}
 		else if (Mode == RoomType.Tournament && MatchEnd >= 0 && !Members().Any(m => m.Spawned))
-		{
-			// Only spectators are left: the match stops where it is.
-			foreach (var m in Members())
-				Clock(m, Type.StopMatch);
-			MatchEnd = -1;
-		}
+			StopMatch();
+	}
+
+	/// <summary>A tournament's clock, as its organiser sets it: the match stops where it is (only spectators left, say).</summary>
+	public void StopMatch()
+	{
+		foreach (var m in Members())
+			Clock(m, Type.StopMatch);
+		MatchEnd = -1;
+	}
+
+	/// <summary>The running tournament match ends this many seconds from now; the clients' clocks are set to it.</summary>
+	public void SetMatchTime(float seconds)
+	{
+		MatchEnd = Now + seconds;
+		foreach (var m in Members())
+			Clock(m, Type.AddMatchTime);
 	}
 
 	void Dead(Client c)

@@ -265,6 +265,25 @@ namespace UnityEngine.Networking
 			}
 		}
 
+		/// <summary>Closes the host: its links are told, its broadcast stops and its port is free again.</summary>
+		public static bool RemoveHost(int hostId)
+		{
+			lock (sync)
+			{
+				HostState host = FindHost(hostId);
+				if (host == null)
+					return false;
+				foreach (Link link in host.Links.Values)
+				{
+					if (link.State != LinkState.Closed)
+						SendLinkPacket(host, link, KindDisconnect, null, 0, 0, 0);
+				}
+				host.Closed = true;
+				host.Socket.Dispose();
+				return true;
+			}
+		}
+
 		public static int Connect(int hostId, string address, int port, int exeptionConnectionId, out byte error)
 		{
 			lock (sync)
@@ -556,7 +575,7 @@ namespace UnityEngine.Networking
 
 		static HostState FindHost(int hostId)
 		{
-			if (hostId < 0 || hostId >= hosts.Count)
+			if (hostId < 0 || hostId >= hosts.Count || hosts[hostId].Closed)
 				return null;
 			return hosts[hostId];
 		}
@@ -658,6 +677,8 @@ namespace UnityEngine.Networking
 				{
 					foreach (HostState host in hosts)
 					{
+						if (host.Closed)
+							continue;
 						readable.Add(host.Socket);
 						owners[host.Socket] = host;
 					}
