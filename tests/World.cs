@@ -45,6 +45,7 @@ public abstract class World : IDisposable
 		StoreManager.BillingReady = StoreManager.BillingSupported = false;
 		typeof(GamepadMapping).GetField("mappings", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 		typeof(VolumeSettings).GetField("current_volume_step", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new Dictionary<string, int> { { "MusicVolume", 4 }, { "EffectsVolume", 4 } });
+		typeof(TournamentSetup).GetField("team_id", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, RoomObjectID.None);
 		Application.logMessageReceived += (condition, stack, type) =>
 		{
 			Log.Add(condition);
