@@ -39,13 +39,6 @@ public class EnemyTests : MissionWorld
 	}
 
 	/// <summary>A child of a prefab, its components added once it is in the prefab (so no Awake runs before the copy).</summary>
-	static GameObject Part(Component parent, string name, Vector3 position, params Type[] components)
-	{
-		var go = Child(parent.gameObject, name, position);
-		foreach (var type in components) go.AddComponent(type);
-		return go;
-	}
-
 	static T Pool<T>(string name, Vector3 position, float yaw = 180) where T : Component
 	{
 		return PoolManager.Pool(name, position, Quaternion.Euler(0, yaw, 0)).GetComponent<T>();
@@ -97,13 +90,13 @@ public class EnemyTests : MissionWorld
 	{
 		var drone = Prefab<Enemy01>("Drone", typeof(AudioSource), typeof(MovementMotor));
 		drone.motor = drone.GetComponent<MovementMotor>();
-		drone.electricArc = Part(drone, "Arc", new Vector3(0, 0, 0.8f), typeof(LineRenderer)).GetComponent<LineRenderer>();
+		drone.electricArc = Child(drone.gameObject, "Arc", new Vector3(0, 0, 0.8f), typeof(LineRenderer)).GetComponent<LineRenderer>();
 		drone.electricArc.sharedMaterial = new Material();
 		drone.zapSound = Host.Clip("zap", 0.3f);
 		drone.HitPrefabName = drone.LazerHitPrefabName = "Hit";
 		drone.ExplosionPrefabName = "Explosion-01";
 		drone.BaseHealth = 3;
-		Part(drone, "Hull", Vector3.zero, typeof(SphereCollider), typeof(EnemyHitHandler));
+		Child(drone.gameObject, "Hull", Vector3.zero, typeof(SphereCollider), typeof(EnemyHitHandler));
 		var look = Marked(drone.gameObject).sharedMaterial;
 		Start();
 
@@ -159,10 +152,10 @@ public class EnemyTests : MissionWorld
 		spinner.ExplosionPrefabName = "Explosion-01";
 		spinner.ExplosionPos = spinner.transform;
 		spinner.ShieldHits = spinner.DamageHits = new[] { Host.Clip("clang", 0.1f) };
-		spinner.Shields = new[] { Part(spinner, "Shield", Vector3.up, typeof(BoxCollider), typeof(Enemy02Shield)).GetComponent<Enemy02Shield>() };
+		spinner.Shields = new[] { Child(spinner.gameObject, "Shield", Vector3.up, typeof(BoxCollider), typeof(Enemy02Shield)).GetComponent<Enemy02Shield>() };
 		spinner.Lasers = Enumerable.Range(0, 4).Select(i =>
 		{
-			var laser = Part(spinner, "Laser", Quaternion.Euler(0, 90 * i, 0) * new Vector3(0, 0, 0.8f), typeof(LineRenderer)).transform;
+			var laser = Child(spinner.gameObject, "Laser", Quaternion.Euler(0, 90 * i, 0) * new Vector3(0, 0, 0.8f), typeof(LineRenderer)).transform;
 			laser.localRotation = Quaternion.Euler(0, 90 * i, 0);
 			var line = laser.GetComponent<LineRenderer>();
 			line.enabled = false;
@@ -226,8 +219,8 @@ public class EnemyTests : MissionWorld
 		ship.ExplosionPrefabNames = new[] { "Explosion-01" };
 		ship.ShootAudioSource = ship.GetComponent<AudioSource>();
 		ship.RotationPivot = Child(ship.gameObject, "Pivot", Vector3.zero).transform;
-		ship.Lazers = new[] { -0.3f, 0, 0.3f }.Select(x => Part(ship.RotationPivot, "Lazer", new Vector3(x, 0, 1.3f), typeof(LineRenderer)).GetComponent<LineRenderer>()).ToArray();
-		Part(ship, "Hull", Vector3.zero, typeof(SphereCollider), typeof(Enemy03HitHandler)).GetComponent<SphereCollider>().radius = 1;
+		ship.Lazers = new[] { -0.3f, 0, 0.3f }.Select(x => Child(ship.RotationPivot.gameObject, "Lazer", new Vector3(x, 0, 1.3f), typeof(LineRenderer)).GetComponent<LineRenderer>()).ToArray();
+		Child(ship.gameObject, "Hull", Vector3.zero, typeof(SphereCollider), typeof(Enemy03HitHandler)).GetComponent<SphereCollider>().radius = 1;
 		var look = Marked(ship.gameObject).sharedMaterial;
 		Start();
 
@@ -311,7 +304,7 @@ public class EnemyTests : MissionWorld
 	{
 		var turret = Prefab<Enemy07>("Enemy07");
 		turret.RotationPivot = Child(turret.gameObject, "Pivot", Vector3.up).transform;
-		Part(turret.RotationPivot, "Hull", Vector3.zero, typeof(BoxCollider), typeof(Enemy07HitHandler));
+		Child(turret.RotationPivot.gameObject, "Hull", Vector3.zero, typeof(BoxCollider), typeof(Enemy07HitHandler));
 		turret.RotateSpeed = 3600;
 		turret.ShootInterval = 2;
 		turret.BulletPrefabName = "Enemy07Bullet";
@@ -345,9 +338,9 @@ public class EnemyTests : MissionWorld
 		drifter.ShootInterval = 1;
 		drifter.BaseHealth = 2;
 		drifter.BulletSpawnPoint = Child(drifter.gameObject, "Muzzle", new Vector3(0, 0, 1.2f)).transform;
-		drifter.ShootParticles = Part(drifter, "Flash", Vector3.zero, typeof(ParticleSystem)).GetComponent<ParticleSystem>();
-		var look = Marked(Part(drifter, "Body", Vector3.zero, typeof(SphereCollider), typeof(Enemy08Body))).sharedMaterial;
-		Part(drifter, "Shield", new Vector3(0, 1.5f, 0), typeof(BoxCollider), typeof(Enemy08Shield)).GetComponent<Enemy08Shield>().ShieldHits = new[] { "ShieldHit" };
+		drifter.ShootParticles = Child(drifter.gameObject, "Flash", Vector3.zero, typeof(ParticleSystem)).GetComponent<ParticleSystem>();
+		var look = Marked(Child(drifter.gameObject, "Body", Vector3.zero, typeof(SphereCollider), typeof(Enemy08Body))).sharedMaterial;
+		Child(drifter.gameObject, "Shield", new Vector3(0, 1.5f, 0), typeof(BoxCollider), typeof(Enemy08Shield)).GetComponent<Enemy08Shield>().ShieldHits = new[] { "ShieldHit" };
 		var bullet = Bullet<Enemy08Bullet>("Enemy08Bullet");
 		bullet.LaunchSpeed = 100;
 		bullet.AttackSpeed = 1000;
@@ -453,10 +446,10 @@ public class EnemyTests : MissionWorld
 	public void MissileStation01LaunchesInTurnAndDiesWhenAllItsPipesAreShot()
 	{
 		var station = Prefab<MissileStation01>("Station");
-		station.Head = Part(station, "Head", new Vector3(0, 3, 0), typeof(Rigidbody), typeof(BoxCollider)).transform;
+		station.Head = Child(station.gameObject, "Head", new Vector3(0, 3, 0), typeof(Rigidbody), typeof(BoxCollider)).transform;
 		station.Pipes = new[] { -0.6f, 0.6f }.SelectMany(x => new[] { -0.6f, 0.6f }.Select(z =>
 		{
-			var pipe = Part(station, "Pipe", new Vector3(x, 1.5f, z), typeof(BoxCollider), typeof(MissileStation01Pipe));
+			var pipe = Child(station.gameObject, "Pipe", new Vector3(x, 1.5f, z), typeof(BoxCollider), typeof(MissileStation01Pipe));
 			pipe.GetComponent<BoxCollider>().size = new Vector3(0.4f, 1, 0.4f);
 			Marked(pipe);
 			return pipe.GetComponent<MissileStation01Pipe>();
