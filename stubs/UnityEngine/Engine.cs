@@ -156,11 +156,6 @@ namespace UnityEngine
 			return found;
 		}
 
-		internal static bool HasMethod(Component c, string name)
-		{
-			return c is MonoBehaviour && FindMethod(c.GetType(), name) != null;
-		}
-
 		internal static object Call(Component c, string name, params object[] args)
 		{
 			if (!(c is MonoBehaviour mb) || c.destroyed) return null;

@@ -524,21 +524,11 @@ namespace UnityEngine.Networking
 			port = 0;
 			lock (sync)
 			{
-				HostState host = FindHost(hostId);
-				if (host == null)
-				{
-					error = (byte)NetworkError.WrongHost;
-					return;
-				}
-				if (host.LastBroadcast == null)
-				{
-					error = (byte)NetworkError.WrongOperation;
-					return;
-				}
+				Pending broadcast = LastBroadcast(hostId, out error);
+				if (broadcast == null) return;
 				// The datagram left the sender's own host socket, so this is the port to connect to.
-				address = host.LastBroadcast.From.Address.ToString();
-				port = host.LastBroadcast.From.Port;
-				error = (byte)NetworkError.Ok;
+				address = broadcast.From.Address.ToString();
+				port = broadcast.From.Port;
 			}
 		}
 
@@ -547,18 +537,9 @@ namespace UnityEngine.Networking
 			receivedSize = 0;
 			lock (sync)
 			{
-				HostState host = FindHost(hostId);
-				if (host == null)
-				{
-					error = (byte)NetworkError.WrongHost;
-					return;
-				}
-				if (host.LastBroadcast == null)
-				{
-					error = (byte)NetworkError.WrongOperation;
-					return;
-				}
-				byte[] message = host.LastBroadcast.Data;
+				Pending broadcast = LastBroadcast(hostId, out error);
+				if (broadcast == null) return;
+				byte[] message = broadcast.Data;
 				receivedSize = message.Length;
 				int room = buffer == null ? 0 : Math.Min(bufferSize, buffer.Length);
 				if (message.Length > room)
@@ -572,6 +553,14 @@ namespace UnityEngine.Networking
 		}
 
 		// ---- internals (callers hold the lock unless said otherwise) ----
+
+		/// <summary>The host's last heard broadcast, or null with WrongHost or WrongOperation.</summary>
+		static Pending LastBroadcast(int hostId, out byte error)
+		{
+			HostState host = FindHost(hostId);
+			error = (byte)(host == null ? NetworkError.WrongHost : host.LastBroadcast == null ? NetworkError.WrongOperation : NetworkError.Ok);
+			return host?.LastBroadcast;
+		}
 
 		static HostState FindHost(int hostId)
 		{
