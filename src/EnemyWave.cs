@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace Oblerio {
@@ -21,7 +22,8 @@ namespace Oblerio {
     }
 
     /// <summary>
-    /// Sums the counts of every Add call; when kills bring it to zero the wave is complete.
+    /// Sums the counts of every Add call, turrets only up to the four that spawn_wave places; when
+    /// kills bring it to zero the wave is complete.
     /// </summary>
     int count_to_kill;
     WaitForSeconds wait;
@@ -47,7 +49,7 @@ namespace Oblerio {
     }
 
     public EnemyWave AddTurret(string type, int count) {
-      count_to_kill += count;
+      count_to_kill += Mathf.Clamp(4 - TurretTypes.Sum(t => t.Count), 0, count);
       TurretTypes.Add(new EnemyDesc { Type = type, Count = count });
       return this;
     }
@@ -100,7 +102,7 @@ namespace Oblerio {
           spawned_enemies.Add(enemy);
           yield return wait;
           turret_point_index++;
-          // Stops after four turrets in total; any extra turrets in the count are never spawned.
+          // Stops after four turrets in total; AddTurret counts no more than these.
           if (turret_point_index == 4) {
             break;
           }

@@ -3,7 +3,8 @@ using UnityEngine;
 namespace Oblerio
 {
     /// <summary>
-    /// Plain data holder for movement direction, target and facing, set from other scripts.
+    /// Moves its body toward movementTarget at speed units a second and turns it to face the target;
+    /// the target, direction and facing are set from other scripts.
     /// </summary>
     public class MovementMotor : MonoBehaviour
     {
@@ -15,5 +16,13 @@ namespace Oblerio
 
         [HideInInspector]
         public Vector3 facingDirection;
+
+        public float speed = 5f;
+
+        void Update()
+        {
+            transform.position += Vector3.ClampMagnitude(movementTarget - transform.position, speed * Time.deltaTime);
+            transform.LookAt(movementTarget, Vector3.up);
+        }
     }
 }

@@ -5,22 +5,31 @@ using Object = UnityEngine.Object;
 namespace Oblerio
 {
     /// <summary>
-    /// Fires OnDestroy once when OnDead is called, then drops every listener. The target is
-    /// dead when it leaves play: disabled, deactivated or destroyed.
+    /// Takes Unity's OnDestroy message and calls OnDead, for a subclass whose own member holds
+    /// that name.
     /// </summary>
-    public class DestroyTarget : MonoBehaviour {
+    public abstract class DeadOnDestroy : MonoBehaviour {
+
+        void OnDestroy()
+        {
+            OnDead();
+        }
+
+        public abstract void OnDead();
+    }
+
+    /// <summary>
+    /// Fires OnDestroy once when OnDead is called, then drops every listener. The target is
+    /// dead when it is destroyed; a hidden (deactivated) target is not.
+    /// </summary>
+    public class DestroyTarget : DeadOnDestroy {
 
         public event Action<DestroyTarget> OnDestroy;
 
-        public void OnDead()
+        public override void OnDead()
         {
             if (OnDestroy != null) OnDestroy(this);
             OnDestroy = null;
-        }
-
-        void OnDisable()
-        {
-            OnDead();
         }
     }
 }

@@ -58,8 +58,8 @@ namespace Oblerio {
       var score_counter = FindObjectOfType<Survive02ScoreCounter>();
       var game_session = FindObjectOfType<Survive02GameSession>();
       string result = string.Empty;
-      // On game over the current wave was not finished, so one less is counted.
-      int waves = completed ? score_counter.Wave : score_counter.Wave - 1;
+      // On game over the current wave was not finished, so one less is counted (none before the first wave).
+      int waves = completed || score_counter.Wave == 0 ? score_counter.Wave : score_counter.Wave - 1;
       // Values below 10 get a leading zero, as in 07.
       result += "Waves - " + (waves < 10 ? "0" : string.Empty) + waves.ToString() + "\n";
       result += "Score - " + (score_counter.Score < 10 ? "0" : string.Empty) + score_counter.Score.ToString() + "\n";

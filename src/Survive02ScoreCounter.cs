@@ -10,9 +10,9 @@ namespace Oblerio {
     static Survive02ScoreCounter instance;
     Text text;
     /// <summary>
-    /// Starts at 1 and NextWave runs before the first wave, so the first wave shows as 02.
+    /// NextWave runs before each wave, so the first wave shows as 01.
     /// </summary>
-    public int Wave = 1;
+    public int Wave = 0;
     public int Score = 0;
     public ParticleSystem WaveChangeFX;
 

@@ -90,6 +90,7 @@ public class EnemyTests : MissionWorld
 	{
 		var drone = Prefab<Enemy01>("Drone", typeof(AudioSource), typeof(MovementMotor));
 		drone.motor = drone.GetComponent<MovementMotor>();
+		drone.motor.speed = 1;
 		drone.electricArc = Child(drone.gameObject, "Arc", new Vector3(0, 0, 0.8f), typeof(LineRenderer)).GetComponent<LineRenderer>();
 		drone.electricArc.sharedMaterial = new Material();
 		drone.zapSound = Host.Clip("zap", 0.3f);
@@ -101,12 +102,16 @@ public class EnemyTests : MissionWorld
 		Start();
 
 		var wall = Box("Wall", new Vector3(0, 1, 4), new Vector3(4, 4, 0.2f));
-		drone = Pool<Enemy01>("Drone", new Vector3(0, 1, 8));
+		// It spawns facing away, chases the player at its speed and turns to face him, so it can zap him.
+		drone = Pool<Enemy01>("Drone", new Vector3(0, 1, 8), yaw: 0);
 		int destroyed = 0, deaths = 0;
 		drone.Destroyed += e => destroyed++;
 		EventBus.Subscribe("enemy.death", e => deaths++);
 		Wait(2);
 		Assert.Equal(Player.transform.position, drone.motor.movementTarget);
+		Vector3 to_player = Player.transform.position - drone.transform.position;
+		Assert.InRange(to_player.magnitude, 6.05f, 6.1f);
+		Assert.InRange(Vector3.Dot(drone.transform.forward, to_player.normalized), 0.999f, 1.001f);
 		Assert.Equal(10, health);
 
 		wall.enabled = false;

@@ -241,20 +241,22 @@ public class MissionTests : MissionWorld
 		var waves = Get<List<EnemyWave>>(session, "waves");
 		waves.RemoveRange(1, 5);
 		waves.RemoveRange(2, waves.Count - 2);
+		waves[1].AddTurret("Enemy07", 4); // six asked for, four placed: the wave ends when those four are killed
 		Assert.False(results.Canvas.enabled);
 		Wait(1.1f);
 		Walk(V(0, 0, 5));
 		Assert.Equal(30, Player.Shoot.AmmoCount);
-		Assert.Equal("Wave: 02\nScore: 00", score.text);
+		Assert.Equal("Wave: 01\nScore: 00", score.text);
 		Wait(1.1f);
 		Assert.Equal(new[] { V(10, 1, 20) }, Enemies());
 
 		Hit(4);
 		KillEnemies();
-		Assert.Equal("Wave: 03\nScore: 01", score.text);
+		Assert.Equal("Wave: 02\nScore: 01", score.text);
 		Assert.Equal(6, Player.Health.HealthAmount);
 		Wait(2.1f);
-		Assert.Equal(new[] { V(-10, 1, 30), V(-5, 1, 30) }, Enemies());
+		Wait(2);
+		Assert.Equal(new[] { V(-10, 1, 30), V(-5, 1, 30), V(0, 1, 30), V(5, 1, 30) }, Enemies());
 		KillEnemies();
 		Assert.Equal(7, Player.Health.HealthAmount);
 		Assert.Equal(2, session.LivesCount);
@@ -262,7 +264,7 @@ public class MissionTests : MissionWorld
 		Wait(5.1f);
 		Assert.Equal(0, Time.timeScale);
 		Assert.True(results.Canvas.enabled && results.CompleteText.enabled && !results.GameOverText.enabled);
-		Assert.Equal("Waves - 03\nScore - 03\nTime - " + session.Timer.MissionTimeStr, results.ResultText.text);
+		Assert.Equal("Waves - 02\nScore - 05\nTime - " + session.Timer.MissionTimeStr, results.ResultText.text);
 		Assert.Same(Player.Camera.Direction, results.transform.parent);
 		HoldClick(results);
 		Assert.Equal("MissionComplete", ActiveScene);
@@ -515,6 +517,9 @@ public class MissionTests : MissionWorld
 			Set(targets[0], "Health", 1);
 		});
 		ShootAt(targets[0].transform.position);
+		Assert.Equal("1/3", Log.Last());
+		targets[2].gameObject.SetActive(false); // hidden, as its section does when the player walks away
+		targets[2].gameObject.SetActive(true);
 		Assert.Equal("1/3", Log.Last());
 		Assert.True(targets[0] == null);
 		Assert.Equal(V(-6, 1, 10), All<Transform>().Single(t => t.name == "Boom(Clone)").position);
