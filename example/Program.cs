@@ -36,7 +36,7 @@ static class Program
 	{
 		var config = Host.Prefab("Config", typeof(Config)).GetComponent<Config>();
 		config.CunfigUrl = config_url;
-		var api = Host.Prefab("ServerApi", typeof(ServerApi), typeof(AnalyticsApi)).GetComponent<ServerApi>();
+		var api = Host.Prefab("ServerApi", typeof(ServerApi), typeof(AnalyticsApi), typeof(GamepadsApi)).GetComponent<ServerApi>();
 		api.ApiPath = api_url;
 		api.GetComponent<AnalyticsApi>().LogToConsole = true;
 

@@ -50,9 +50,9 @@ namespace Oblerio
 
             sort_list();
 
-            // Rows are added one at a time, so at most one extra row exists. With MessageLimit 4,
-            // the fifth row (index 4) is dropped.
-            if (HudLogCanvas.Instance.rows.Count == MessageLimit + 1)
+            // Rows past MessageLimit are dropped, oldest first; with MessageLimit 4, every row from
+            // index 4 on, also when several messages came in the same frame.
+            while (HudLogCanvas.Instance.rows.Count > MessageLimit)
             {
                 var last_row = HudLogCanvas.Instance.rows[MessageLimit];
                 Destroy(last_row.gameObject);

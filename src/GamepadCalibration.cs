@@ -283,6 +283,7 @@ namespace Oblerio {
 				{
 					enabled = false;
 					GamepadMapping.Save();
+					GamepadsApi.UploadMapping();
 					NextScene();
 					StopAllCoroutines();
 					yield break;

@@ -73,8 +73,8 @@ namespace Oblerio
         void AddAmmo()
         {
             // Tops ammo up to AmmoCount rather than adding a fixed amount. With 30 held and
-            // AmmoCount 50, this adds 20.
-            var ammo = AmmoCount - local_player.Shoot.AmmoCount;
+            // AmmoCount 50, this adds 20; with 90 held, nothing.
+            var ammo = Mathf.Max(AmmoCount - local_player.Shoot.AmmoCount, 0);
             local_player.Shoot.AddAmmo(ammo);
             HudLogCanvas.Write("AMMO: +" + ammo, 2.0f);
         }

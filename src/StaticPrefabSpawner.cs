@@ -3,7 +3,8 @@ using UnityEngine;
 namespace Oblerio
 {
 	/// <summary>
-	/// Keeps one T in the game: Awake reuses the T that exists, else spawns it from Prefab.
+	/// Keeps one T in the game: Awake reuses the T that exists, else spawns it from Prefab and keeps
+	/// it across scene loads.
 	/// </summary>
 	public class StaticPrefabSpawner<T> : MonoBehaviour where T : Component
 	{
@@ -11,8 +12,11 @@ namespace Oblerio
 
 		void Awake()
 		{
-			if (FindObjectOfType<T>() == null)
-				Spawn();
+			if (FindObjectOfType<T>() != null)
+				return;
+			var spawned = Spawn();
+			if (spawned != null)
+				DontDestroyOnLoad(spawned.gameObject);
 		}
 
 		/// <summary>

@@ -299,11 +299,16 @@ public class MenuTests : MissionWorld
 	public void OnlyABoughtSkuWithAValidOrderUnlocksEveryPaidButton()
 	{
 		StoreMenu();
-		OpenIAB.MarkBought("level_002_001_002", "12345");
-		Buy(buy);
-		Assert.Contains("[AnalyticsApi] BlockPurchase", Log);
-		Assert.False(purchase.gameObject.activeSelf);
-		Assert.NotEqual("NEW", Label(buy, "Time"));
+		// Without an order id only a listed device serial passes, and this device's serial is a digest, never one of them.
+		Assert.Matches("^[0-9a-f]{40}$", DeviceInfo.SERIAL);
+		foreach (var order in new[] { "", "12345" })
+		{
+			OpenIAB.MarkBought("level_002_001_002", order);
+			Buy(buy);
+			Assert.Equal(1, Log.RemoveAll(l => l == "[AnalyticsApi] BlockPurchase"));
+			Assert.False(purchase.gameObject.activeSelf);
+			Assert.NotEqual("NEW", Label(buy, "Time"));
+		}
 
 		OpenIAB.MarkBought("level_002", "GPA.1234-5678-9012-34567");
 		Buy(start);
@@ -316,6 +321,13 @@ public class MenuTests : MissionWorld
 		}
 		Press(KeyCode.Space);
 		Assert.Equal("Level02", Application.loadedLevelName);
+
+		// The store is kept with its inventory, so the next menu shows the bought levels open.
+		Host.LoadScene("Menu");
+		Host.Step(2);
+		Assert.True(Part(start, "Time").activeSelf);
+		Assert.DoesNotContain("StoreManagerOpenIAB.IsBuyed | level_002 | Inventory == null", Log);
+		Assert.Single(Object.FindObjectsOfType<StoreManager>());
 	}
 
 	[Fact]
@@ -503,7 +515,6 @@ public class MenuTests : MissionWorld
 		Assert.Equal(saved, GamepadMapping.GetCurrentMapping().Buttons);
 		Assert.Contains("\"Pad X\"", PlayerPrefs.GetString("settings.input.gamepad.mapping"));
 
-		GamepadsApi.UploadMapping();
 		var mapping = Posted(http, "/api/1/gamepads/mapping");
 		Assert.Equal("Pad X", mapping["joy"].Value);
 		Assert.Equal("JoystickButton9", mapping["buttons"]["Start"].Value);

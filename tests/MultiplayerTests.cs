@@ -706,6 +706,13 @@ public class MultiplayerTests : MissionWorld
 		Player.transform.position = new Vector3(0, 0, 10);
 		Until(() => Hud().Contains("SCORE: 1/1"));
 		Until(() => peer.Get<int>(nameof(Points)) == 0);
+
+		// The respawned pickup tops up only: a gun that holds more keeps what it holds.
+		Player.Shoot.SetAmmo(90);
+		Until(() => Find<NetworkAmmoPickup>() != null);
+		Player.transform.position = new Vector3(5, 0, 0);
+		Until(() => Hud().Contains("AMMO: +0"));
+		Assert.Equal(90, Player.Shoot.AmmoCount);
 	}
 
 	[Fact]

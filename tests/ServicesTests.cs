@@ -263,11 +263,16 @@ public class ServicesTests : World
 			HudLogCanvas.Write("message " + i, i == 5 ? 2 : 8);
 			Host.Step(2);
 		}
-		var rows = hud.GetComponentsInChildren<HudLogRow>().OrderByDescending(r => r.transform.localPosition.y).Select(r => r.Text.text);
-		Assert.Equal(new[] { "message 5", "message 4", "message 3", "message 2" }, rows);
+		string[] Rows() => hud.GetComponentsInChildren<HudLogRow>().OrderByDescending(r => r.transform.localPosition.y).Select(r => r.Text.text).ToArray();
+		Assert.Equal(new[] { "message 5", "message 4", "message 3", "message 2" }, Rows());
 		Wait(2.1f);
 		Assert.Equal(3, hud.GetComponentsInChildren<HudLogRow>().Length);
 		Assert.Equal(0, hud.GetComponentsInChildren<HudLogRow>().Max(r => r.transform.localPosition.y));
+
+		// Three in one frame: the oldest rows go, down to MessageLimit.
+		for (int i = 6; i <= 8; i++) HudLogCanvas.Write("message " + i, 8);
+		Host.Step(2);
+		Assert.Equal(new[] { "message 8", "message 7", "message 6", "message 4" }, Rows());
 	}
 
 	[Fact]

@@ -13,6 +13,7 @@ namespace UnityEngine
 		public static float Sqrt(float f) => MathF.Sqrt(f);
 		public static float Tan(float f) => MathF.Tan(f);
 		public static float Max(float a, float b) => a > b ? a : b;
+		public static int Max(int a, int b) => a > b ? a : b;
 		public static int Min(int a, int b) => a < b ? a : b;
 
 		public static float Clamp(float value, float min, float max)
