@@ -19,7 +19,8 @@ namespace Oblerio
 
             foreach (var bot in bots)
             {
-                bot.gameObject.SetActive(true);
+                // Activate gives the enemy its health and its player.
+                bot.Activate();
                 // Reactivates one enemy per frame instead of all in the same frame.
                 yield return null;
             }

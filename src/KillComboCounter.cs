@@ -106,10 +106,10 @@ namespace Oblerio
 			}
 
 			// After the hold, game time climbs back at 0.5 per real second: from 1/3 that takes
-			// about 1.33 s.
+			// about 1.33 s. A paused game (scale 0) stays paused; the climb goes on after the pause.
 			if (slowmo_timer > 0) {
 				slowmo_timer-=Time.unscaledDeltaTime;
-			} else if (GameTimeScale < 1) {
+			} else if (GameTimeScale < 1 && GameTime.Scale > 0) {
 				GameTime.Scale = (GameTimeScale += Time.unscaledDeltaTime/2);
 				if (GameTimeScale > 1) {
 					GameTime.Scale = GameTimeScale = 1;

@@ -86,14 +86,16 @@ namespace Oblerio
         protected virtual IEnumerator Reboot()
         {
             var local_payer = FindObjectOfType<LocalPlayer>();
-            this.RespawnSequence.Exec(local_payer, RebootTimeout);
+            // A spectator has no local player: only the remote players are hidden.
+            if (local_payer != null)
+                this.RespawnSequence.Exec(local_payer, RebootTimeout);
 
             if (DieAndRespawnCoroutine != null)
             {
                 StopCoroutine(DieAndRespawnCoroutine);
                 DieAndRespawnCoroutine = null;
             }
-            else
+            else if (local_payer != null)
             {
                 InstantiatePlayerDeathPrefab(local_payer.transform.position, Quaternion.identity);
             }

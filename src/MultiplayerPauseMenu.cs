@@ -14,6 +14,8 @@ namespace Oblerio
     {
         protected override IEnumerator toggle(bool time_only)
         {
+            // Pause does nothing until the player has a body.
+            if (player == null) yield break;
             in_pause = !in_pause;
 
             if (in_pause)

@@ -28,6 +28,9 @@ namespace Oblerio
 
 		void OnLevelWasLoaded()
 		{
+			// Reported only while a server is connected.
+			if (connection.Connection == null)
+				return;
 			writer.Write(NetworkMessageType.SceneLoaded);
 			writer.Write(SceneManager.GetActiveScene().name);
 			connection.Connection.Send(connection.Socket.ReliableChannelID, writer.ToArray());

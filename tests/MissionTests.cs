@@ -819,6 +819,7 @@ public class MissionTests : MissionWorld
 			var hold = Add<HoldEnemy05>("Hold", Vector3.zero);
 			hold.HoldTimeout = 2;
 			bots = Enumerable.Range(0, 2).Select(i => Add<Enemy>("Bot" + i, Vector3.zero, hold.gameObject).gameObject).ToArray();
+			bots[0].GetComponent<Enemy>().BaseHealth = 3;
 			var steps = Add<StepByStepActivation>("Steps", Vector3.zero);
 			log = steps.LogText = Add<Text>("Log", Vector3.zero);
 			objects = steps.Objects = Enumerable.Range(0, 2).Select(i => new GameObject("Part" + i)).ToArray();
@@ -828,6 +829,8 @@ public class MissionTests : MissionWorld
 		Assert.DoesNotContain(bots, b => b.activeSelf);
 		Assert.Equal("", log.text);
 		while (!bots[0].activeSelf) Host.Step();
+		Assert.Equal(3, bots[0].GetComponent<Enemy>().Health);
+		Assert.Same(Player, Get<Player>(bots[0].GetComponent<Enemy>(), "player"));
 		Assert.False(bots[1].activeSelf);
 		Host.Step();
 		Assert.True(bots[1].activeSelf);

@@ -334,8 +334,8 @@ public class MultiplayerTests : MissionWorld
 		Until(() => frames-- <= 0);
 	}
 
-	/// <summary>This player and a peer 10 ahead in one room of the mode (in team rooms they pick Team1 and Team2).</summary>
-	Peer Meet(RoomType mode, string extra = null)
+	/// <summary>This player and a peer 10 ahead in one room of the mode (in team rooms they pick mine, Team1 by default, and Team2).</summary>
+	Peer Meet(RoomType mode, string extra = null, RoomObjectID mine = RoomObjectID.Team1)
 	{
 		Client(mode, default, Extra(extra));
 		Serve(mode);
@@ -343,10 +343,11 @@ public class MultiplayerTests : MissionWorld
 		Until(() => Joined() && peer.Get<bool>(nameof(Joined)));
 		if (mode != RoomType.DeathMatch)
 		{
-			Pick((int)RoomObjectID.Team1);
+			Pick((int)mine);
 			peer.Call(nameof(Pick), (int)RoomObjectID.Team2);
 		}
-		Until(() => Others() == 1 && peer.Get<int>(nameof(Others)) == 1);
+		// A spectator has no body for the peer to see.
+		Until(() => Others() == 1 && peer.Get<int>(nameof(Others)) == (mine == RoomObjectID.SpectatorTeam ? 0 : 1));
 		return peer;
 	}
 
@@ -500,6 +501,17 @@ public class MultiplayerTests : MissionWorld
 		Until(() => Result() != "" && peer.Get<string>(nameof(Result)) != "");
 		Assert.Equal("YOUR TEAM WIN THIS MATCH!!!", Result());
 		Assert.Equal("YOUR TEAM FAIL THIS MATCH :(", peer.Get<string>(nameof(Result)));
+	}
+
+	[Fact]
+	public void ASpectatorIsToldTheResultAndThePlayersBodiesHide()
+	{
+		Meet(RoomType.TeamDeathMatch, mine: RoomObjectID.SpectatorTeam);
+		Assert.Null(Player);
+		server.MatchEnd = 0;
+		Until(() => Result() != "");
+		Assert.Equal("YOUR TEAM FAIL THIS MATCH :(", Result());
+		Until(() => !Remote().activeSelf);
 	}
 
 	[Fact]
@@ -728,6 +740,9 @@ public class MultiplayerTests : MissionWorld
 			menu.CameraSpawnPrefab = spawn;
 			buttons = Child(menu.gameObject, "Buttons", Vector3.zero);
 		});
+		Assert.Null(Player);
+		Click(KeyCode.P);
+		Assert.False(buttons.activeSelf);
 		Until(() => Player != null);
 		Run(0.5f);
 

@@ -411,30 +411,32 @@ public class PlayerTests : MissionWorld
 		Assert.Equal("GameOver", Application.loadedLevelName);
 	}
 
+	/// <summary>The pause menu's prefab and spawner in the scene: its menu camera spawn and a resume button.</summary>
+	static void PauseMenu()
+	{
+		var menu = Host.Prefab("PauseMenu", typeof(PauseMenu), typeof(AlignMenuCamera));
+		var spawn = Host.Prefab("MenuCameraSpawn", typeof(CameraSpawn));
+		spawn.GetComponent<CameraSpawn>().Type = CameraSpawn.CameraType.Standart;
+		menu.GetComponent<PauseMenu>().CameraSpawnPrefab = spawn.GetComponent<CameraSpawn>();
+		Child(menu, "Resume", new Vector3(0, 0, 5), typeof(BoxCollider), typeof(Image), typeof(UnpauseMenuButton));
+		Make<PauseMenuSpawn>().Prefab = menu;
+	}
+
+	static void Press(KeyCode key)
+	{
+		Host.SetKey(key, true);
+		Host.Step();
+		Host.SetKey(key, false);
+		Host.Step(2);
+	}
+
 	[Fact]
 	public void PauseStopsTimeAndShowsTheMenuUntilBackOrTheResumeButton()
 	{
-		UnpauseMenuButton resume = null;
-		Mission<SP01GameSession>(s =>
-		{
-			var menu = Host.Prefab("PauseMenu", typeof(PauseMenu), typeof(AlignMenuCamera));
-			var spawn = Host.Prefab("MenuCameraSpawn", typeof(CameraSpawn));
-			spawn.GetComponent<CameraSpawn>().Type = CameraSpawn.CameraType.Standart;
-			menu.GetComponent<PauseMenu>().CameraSpawnPrefab = spawn.GetComponent<CameraSpawn>();
-			Child(menu, "Resume", new Vector3(0, 0, 5), typeof(BoxCollider), typeof(Image), typeof(UnpauseMenuButton));
-			Make<PauseMenuSpawn>().Prefab = menu;
-		});
+		Mission<SP01GameSession>(s => PauseMenu());
 		var pause = Object.FindObjectOfType<PauseMenu>();
-		resume = pause.transform.FindChild("Resume").GetComponent<UnpauseMenuButton>();
+		var resume = pause.transform.FindChild("Resume").GetComponent<UnpauseMenuButton>();
 		Assert.False(resume.gameObject.activeSelf);
-
-		void Press(KeyCode key)
-		{
-			Host.SetKey(key, true);
-			Host.Step();
-			Host.SetKey(key, false);
-			Host.Step(2);
-		}
 
 		Press(KeyCode.P);
 		Assert.Equal(0, GameTime.Scale);
@@ -471,6 +473,7 @@ public class PlayerTests : MissionWorld
 			combo.Colors = new[] { Color.white, Color.red, Color.red, Color.red, Color.red };
 			Make<ComboCounterSpawner>().Prefab = counter;
 			Make<ComboCounterSpawner>("Second").Prefab = counter;
+			PauseMenu();
 		});
 		var text = Object.FindObjectOfType<KillComboCounter>().Text;
 		Assert.Single(Object.FindObjectsOfType<KillComboCounter>());
@@ -492,6 +495,12 @@ public class PlayerTests : MissionWorld
 		Assert.Equal("COMBO x3", text.text);
 		Assert.Equal(1 / 3f, GameTime.Scale, 3);
 		Assert.Equal(Color.red, text.color);
+		// Paused in the slow motion, the game stays paused; the recovery goes on after the pause.
+		Press(KeyCode.P);
+		Host.Step(150);
+		Assert.Equal(0, GameTime.Scale);
+		Press(KeyCode.Escape);
+		Assert.InRange(GameTime.Scale, 0.3f, 0.5f);
 		Host.Step(150);
 		Assert.Equal(1, GameTime.Scale);
 		Kill();

@@ -12,10 +12,14 @@ public class RemoteControlTests : World
 	{
 		Host.RegisterScene("Menu", () => Make<Camera>("MenuCamera"));
 		Scene(() => Make<RemoteControlConnection>("RemoteControl").gameObject.AddComponent<RemoteControlMonitor>());
+		// A scene loaded while no server is connected is not reported.
+		Host.Step();
+		SceneManager.LoadScene("Menu");
+		Host.Step();
 		var server = new RemoteControlServer();
 		Assert.True(server.Start(RemoteControlServer.DefaultPort));
 		StepUntil(() => { server.Poll(); return server.Log.Count == 3; });
-		Assert.Equal(new[] { "1 | connected", "1 | ClientInfo | Desktop stand-in | 1.0", "1 | SceneLoaded | Test" }, server.Log);
+		Assert.Equal(new[] { "1 | connected", "1 | ClientInfo | Desktop stand-in | 1.0", "1 | SceneLoaded | Menu" }, server.Log);
 
 		server.SendChangeScene("Menu");
 		StepUntil(() => { server.Poll(); return server.Log.Count == 5; });
