@@ -59,7 +59,7 @@ namespace Oblerio {
       var game_session = FindObjectOfType<Survive02GameSession>();
       string result = string.Empty;
       // On game over the current wave was not finished, so one less is counted (none before the first wave).
-      int waves = completed || score_counter.Wave == 0 ? score_counter.Wave : score_counter.Wave - 1;
+      int waves = completed ? score_counter.Wave : Mathf.Max(score_counter.Wave - 1, 0);
       // Values below 10 get a leading zero, as in 07.
       result += "Waves - " + (waves < 10 ? "0" : string.Empty) + waves.ToString() + "\n";
       result += "Score - " + (score_counter.Score < 10 ? "0" : string.Empty) + score_counter.Score.ToString() + "\n";
