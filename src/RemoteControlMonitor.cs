@@ -28,8 +28,8 @@ namespace Oblerio
 
 		void OnLevelWasLoaded()
 		{
-			// Reported only while a server is connected.
-			if (connection.Connection == null)
+			// Reported only while a server is connected; a monitor loaded again gets this before its Start.
+			if (connection == null || connection.Connection == null)
 				return;
 			writer.Write(NetworkMessageType.SceneLoaded);
 			writer.Write(SceneManager.GetActiveScene().name);

@@ -101,7 +101,7 @@ public class EnemyTests : MissionWorld
 		var look = Marked(drone.gameObject).sharedMaterial;
 		Start();
 
-		var wall = Box("Wall", new Vector3(0, 1, 4), new Vector3(4, 4, 0.2f));
+		var wall = Box("Wall", new Vector3(0, 1, 2), new Vector3(4, 4, 0.2f));
 		// It spawns facing away, chases the player at its speed and turns to face him, so it can zap him.
 		drone = Pool<Enemy01>("Drone", new Vector3(0, 1, 8), yaw: 0);
 		int destroyed = 0, deaths = 0;
@@ -110,9 +110,18 @@ public class EnemyTests : MissionWorld
 		Wait(2);
 		Assert.Equal(Player.transform.position, drone.motor.movementTarget);
 		Vector3 to_player = Player.transform.position - drone.transform.position;
-		Assert.InRange(to_player.magnitude, 6.05f, 6.1f);
+		Func<float> level = () => new Vector3(to_player.x, 0, to_player.z).magnitude;
+		Assert.InRange(level(), 5.95f, 6.05f);
 		Assert.InRange(Vector3.Dot(drone.transform.forward, to_player.normalized), 0.999f, 1.001f);
 		Assert.Equal(10, health);
+
+		// It flies level, at its own height, and stops 3 units short of him, still facing him; he stays on the floor.
+		Wait(3.5f);
+		to_player = Player.transform.position - drone.transform.position;
+		Assert.Equal(1, drone.transform.position.y, 3);
+		Assert.InRange(level(), 2.99f, 3.01f);
+		Assert.InRange(Vector3.Dot(drone.transform.forward, to_player.normalized), 0.999f, 1.001f);
+		Assert.Equal(0, Player.transform.position.y, 3);
 
 		wall.enabled = false;
 		Wait(0.9f);

@@ -29,6 +29,11 @@ public class RemoteControlTests : World
 		Assert.NotNull(Object.FindObjectOfType<Camera>());
 		Assert.NotNull(Object.FindObjectOfType<RemoteControlMonitor>());
 
+		// Loading the scene that holds the remote-control object again: the kept monitor reports it, the new one throws nothing.
+		server.SendChangeScene("Test");
+		StepUntil(() => { server.Poll(); return server.Log.Count == 7; });
+		Assert.Equal(new[] { "1 | sent ChangeScene | Test", "1 | SceneLoaded | Test" }, server.Log.GetRange(5, 2));
+
 		server.Send(NetworkMessageType.StartMatch, "");
 		StepUntil(() => Log.Contains("RemoteControl | MessageHandler not defined | StartMatch"));
 	}
