@@ -63,8 +63,7 @@ namespace Oblerio
         {
             GameTime.Scale = 1;
 
-            // Always loads "MissionComplete". The CompleteScene field is not consulted.
-            Game.ChangeScene("MissionComplete");
+            Game.ChangeScene(CompleteScene);
         }
     }
 }

@@ -36,8 +36,8 @@ namespace Oblerio
             float from = DoorObject.transform.position.y;
             float to = level;
 
-            // Moves until the target is passed, so it may overshoot by one frame's step. Two
-            // coroutines can run at once.
+            // Moves until the target is passed, so it may overshoot by one frame's step. Entering
+            // the trigger stops the opening first, so only one runs at a time.
             while ((direction > 0 && DoorObject.transform.position.y < to) || (direction < 0 && DoorObject.transform.position.y > to))
             {
                 var pos = DoorObject.transform.position;
@@ -51,6 +51,7 @@ namespace Oblerio
         {
             if (!other.CompareTag("Player")) return;
 
+            StopAllCoroutines();
             StartCoroutine(open(close_level, -1));
         }
     }

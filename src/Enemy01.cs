@@ -133,7 +133,7 @@ namespace Oblerio
             }
             else
             {
-                yield return DoElectricArc(dir);
+                yield return DoElectricArc(electricArc.transform.position + dir);
             }
         }
 

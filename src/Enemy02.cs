@@ -161,7 +161,8 @@ namespace Oblerio
                 else
                 {
                     laser_lenght[i] = hit.distance;
-                    if (hit.collider.CompareTag("Player"))
+                    // Only a laser that is on, while open, hurts the player.
+                    if (is_open && hit.collider.CompareTag("Player"))
                     {
                         var hitHandler = hit.collider.GetComponent<IHitHandler>();
                         if (hitHandler != null)

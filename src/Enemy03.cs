@@ -46,8 +46,8 @@ namespace Oblerio
             // A burst stopped by deactivation never clears its own handle. Clearing it here lets
             // Update start bursts again.
             shoot_coroutine = null;
-            GetComponent<Collider>().enabled = true;
-            GetComponentInChildren<Collider>().enabled = true;
+            foreach (var c in GetComponentsInChildren<Collider>())
+                c.enabled = true;
         }
 
         void FixedUpdate()
@@ -68,15 +68,15 @@ namespace Oblerio
             {
                 if (move_right)
                 {
-                    // Strafe direction flips when the side raycast hits something.
-                    if (Physics.Raycast(RotationPivot.position, RotationPivot.right * 2f))
+                    // Strafe direction flips when something is within 2 units on that side.
+                    if (Physics.Raycast(RotationPivot.position, RotationPivot.right, out _, 2f))
                         move_right = false;
                     else
                         rb.AddForce(RotationPivot.right * MoveSpeed);
                 }
                 else
                 {
-                    if (Physics.Raycast(RotationPivot.position, -RotationPivot.right * 2f))
+                    if (Physics.Raycast(RotationPivot.position, -RotationPivot.right, out _, 2f))
                         move_right = true;
                     else
                         rb.AddForce(-RotationPivot.right * MoveSpeed);
@@ -179,9 +179,10 @@ namespace Oblerio
                     Health = 0;
 
 
-                // Both colliders go off so no further hits reach this enemy or Enemy03HitHandler.
-                GetComponent<Collider>().enabled = false;
-                GetComponentInChildren<Collider>().enabled = false;
+                // Its own and its children's colliders go off so no further hits reach this enemy or
+                // Enemy03HitHandler.
+                foreach (var c in GetComponentsInChildren<Collider>())
+                    c.enabled = false;
 
                 foreach (var prefab_name in ExplosionPrefabNames)
                 {

@@ -36,7 +36,7 @@ namespace Oblerio {
 			// Используем MovePosition() не как Translate или position а рассчитывая физические столкновения
 			rb.MovePosition(
 				transform.position +				 // Текущее положение
-				direction.normalized*MoveSpeed		 // Направление движения * Скорость движения
+				direction.normalized*MoveSpeed*Time.deltaTime // Направление движения * Скорость движения * шаг физики
 			);
 		}
 

@@ -145,7 +145,7 @@ namespace Oblerio {
 				// Проверяем был ли столкновен объект подобного типа
 				if(collision.collider.CompareTag("Enemy10")) {
 					// Частицы выводит только объект с большим идентификатором
-					if(GetInstanceID() > collision.collider.GetInstanceID()) {
+					if(gameObject.GetInstanceID() > collision.gameObject.GetInstanceID()) {
 						// Запустим корутину вывода частиц
 						StartCoroutine(SpawnParticles(point));
 					}

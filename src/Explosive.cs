@@ -16,6 +16,8 @@ namespace Oblerio
 
         public virtual bool ApplyHit(int source_id, HitSourceType source_type, Vector3 source, Vector3 direction, Vector3 point, int amount)
         {
+            // Already exploded: Destroy takes effect only at the end of the frame.
+            if (Health <= 0) return false;
             Health -= amount;
             if (Health <= 0)
             {

@@ -37,14 +37,19 @@ namespace Oblerio
             // RespawnSequence, so the spawn must not fire before Awake finishes.
             PlayerBodySpawn.OnLocalPlayerSpawn(OnPlayerBodySpawn);
 
-            // Checks with ??, which on a Unity component missing from the object may not take the
-            // AddComponent path.
-            SpawnManager = GetComponent<PlayerSpawnManager>() ?? gameObject.AddComponent<PlayerSpawnManager>();
-            RespawnSequence = GetComponent<RespawnSequence>() ?? gameObject.AddComponent<RespawnSequence>();
-            CompleteSequence = GetComponent<CompleteSequence>() ?? gameObject.AddComponent<CompleteSequence>();
-            GameOverSequence = GetComponent<GameOverSequence>() ?? gameObject.AddComponent<GameOverSequence>();
+            // Checks with Unity's ==, not ??: a component missing from the object may come back as
+            // a placeholder that only == takes for null.
+            SpawnManager = GetComponent<PlayerSpawnManager>();
+            if (SpawnManager == null) SpawnManager = gameObject.AddComponent<PlayerSpawnManager>();
+            RespawnSequence = GetComponent<RespawnSequence>();
+            if (RespawnSequence == null) RespawnSequence = gameObject.AddComponent<RespawnSequence>();
+            CompleteSequence = GetComponent<CompleteSequence>();
+            if (CompleteSequence == null) CompleteSequence = gameObject.AddComponent<CompleteSequence>();
+            GameOverSequence = GetComponent<GameOverSequence>();
+            if (GameOverSequence == null) GameOverSequence = gameObject.AddComponent<GameOverSequence>();
 
-            Timer = GetComponent<MissionTimer>() ?? gameObject.AddComponent<MissionTimer>();
+            Timer = GetComponent<MissionTimer>();
+            if (Timer == null) Timer = gameObject.AddComponent<MissionTimer>();
         }
 
         protected virtual void OnPlayerBodySpawn(LocalPlayer player)

@@ -42,7 +42,9 @@ namespace Oblerio
                 }
             }
 
-            // Each enable snaps the platform to the start point and moves toward the end.
+            // Each enable snaps the platform to the start point and moves toward the end, after
+            // the start delay.
+            moving = false;
             transform.position = StartPoint;
             SetDestination(EndPoint);
 

@@ -37,6 +37,12 @@ namespace Oblerio
             yield return null;
         }
 
+        private void OnDisable()
+        {
+            // A flash stopped by disabling never clears its own handle.
+            coroutine = null;
+        }
+
         private void OnPickuped(CollectRoomBase room)
         {
             update_text(room);

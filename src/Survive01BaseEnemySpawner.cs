@@ -18,6 +18,14 @@ namespace Oblerio {
       spawn_coroutine = StartCoroutine(spawn());
     }
 
+    void OnEnable() {
+      // Deactivation stopped any refill and released every enemy, so once started it fills up again.
+      if (spawn_points != null) {
+        active_count = 0;
+        spawn_coroutine = StartCoroutine(spawn());
+      }
+    }
+
     /// <summary>
     /// Higher limits get a longer pause before refilling: 1s below 3, 4s below 6, else 8s.
     /// </summary>

@@ -89,8 +89,9 @@ namespace Oblerio {
 
     void ShuffleCycle() {
       for (int i = wave_cycle.Length - 1; i > 0; i--) {
-        // Range excludes i, so an element never stays in place and orders are not equally likely.
-        int new_index = Random.Range(0, i);
+        // Range excludes its upper bound, so i + 1 lets an element stay in place and every order is
+        // equally likely.
+        int new_index = Random.Range(0, i + 1);
         var temp = wave_cycle[i];
         wave_cycle[i] = wave_cycle[new_index];
         wave_cycle[new_index] = temp;

@@ -67,8 +67,14 @@ namespace Oblerio {
 				}
 			}
 			else {
+				StopAllCoroutines();
 				image.color = CompleteColor;
 			}
+		}
+
+		void OnDisable () {
+			// A flash stopped by disabling never clears its own handle.
+			coroutine = null;
 		}
 
 		IEnumerator pick () {

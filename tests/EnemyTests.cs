@@ -210,6 +210,10 @@ public class EnemyTests : MissionWorld
 		Assert.Null(shield.GetComponent<Rigidbody>());
 		Assert.Equal(Vector3.up, shield.localPosition);
 		Assert.False(spinner.Lasers[0].enabled);
+		// Closed out of range, its switched-off lasers sweep across the player and do no harm.
+		spinner.transform.position = new Vector3(0, 1, 6.2f);
+		Wait(1);
+		Assert.False(spinner.Lasers[0].enabled);
 		Assert.Equal(10, health);
 		spinner.transform.position = new Vector3(0, 1, 3);
 		Host.Step(2);
@@ -238,10 +242,12 @@ public class EnemyTests : MissionWorld
 		var look = Marked(ship.gameObject).sharedMaterial;
 		Start();
 
-		// Facing away and not turning, it only moves: in, then within the band along its side, away from a wall on its right.
-		Box("Wall", new Vector3(30, 1, 0), new Vector3(1, 4, 100));
+		// Facing away and not turning, it only moves: in, then within the band along its side, turning back at a near wall on
+		// its right but not at a far one on its left.
+		Box("Wall", new Vector3(3, 1, 10), new Vector3(1, 4, 4));
+		Box("Far", new Vector3(-30, 1, 0), new Vector3(1, 4, 100));
 		ship = Pool<Enemy03>("Gunship", new Vector3(0, 1, 20), yaw: 0);
-		Wait(3);
+		Wait(3.5f);
 		Assert.InRange(Vector3.Distance(ship.transform.position, Player.transform.position), 5, 11);
 		Assert.True(ship.transform.position.x < -2);
 		Assert.Equal((10, 0), (health, ship.ShootAudioSource.plays));
@@ -299,7 +305,7 @@ public class EnemyTests : MissionWorld
 	{
 		var mover = Prefab<Enemy06>("Enemy06", typeof(Rigidbody));
 		mover.GetComponent<Rigidbody>().isKinematic = true;
-		mover.MoveSpeed = 0.1f;
+		mover.MoveSpeed = 5;
 		mover.RotateSpeed = 360;
 		Start();
 

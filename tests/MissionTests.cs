@@ -147,6 +147,8 @@ public class MissionTests : MissionWorld
 		Wait(1.1f);
 		Assert.Equal(new[] { V(0, 1, 40) }, Enemies());
 		KillEnemies();
+		spawner.gameObject.SetActive(false); // hidden and shown while its refill waits, it still refills
+		spawner.gameObject.SetActive(true);
 		Walk(V(0, 0, 40));
 		Assert.Equal(("1/2", Color.red), (counter.text.text, counter.image.color));
 		Assert.Equal(new[] { V(-20, 1, -20) }, Enemies());
@@ -396,7 +398,7 @@ public class MissionTests : MissionWorld
 	{
 		Sound("RoomDone");
 		CollectRoom room = null;
-		Transform door = null;
+		Transform door = null, slow_door = null;
 		Mission<CollectGameSession>(s =>
 		{
 			room = Add<CollectRoom>("Room", Vector3.zero);
@@ -408,6 +410,9 @@ public class MissionTests : MissionWorld
 			var controller = Add<DoorController>("DoorTrigger", V(0, 1, 20), room.gameObject, typeof(BoxCollider));
 			controller.GetComponent<BoxCollider>().isTrigger = true;
 			door = controller.DoorObject = Point("Door", V(0, 1, 22), room.gameObject);
+			var slow = controller.gameObject.AddComponent<DoorController>(); // still opening when the player walks in
+			slow.OpenSpeed = 0.8f;
+			slow_door = slow.DoorObject = Point("SlowDoor", V(4, 1, 22), room.gameObject);
 			Add<RoomCompleteSound>("Sound", Vector3.zero, room.gameObject).SoundName = "RoomDone";
 		});
 		var text = room.GetComponentInChildren<Text>();
@@ -427,8 +432,9 @@ public class MissionTests : MissionWorld
 		Wait(4);
 		Assert.InRange(door.position.y, 5, 5.1f);
 		Walk(V(0, 0, 20));
-		Wait(4);
+		Wait(4.5f);
 		Assert.InRange(door.position.y, 0.9f, 1);
+		Assert.InRange(slow_door.position.y, 0.9f, 1);
 	}
 
 	[Fact]
@@ -544,6 +550,7 @@ public class MissionTests : MissionWorld
 			exit.Image = Add<Image>("ExitImage", Vector3.zero);
 			exit.Color1 = Color.red;
 			exit.Color2 = Color.black;
+			s.gameObject.AddComponent<CompleteSequence>().CompleteScene = "Debrief"; // not the default
 		});
 		Assert.Equal(Color.red, exit.Image.color);
 		for (int i = 0; i < 3; i++)
@@ -555,7 +562,7 @@ public class MissionTests : MissionWorld
 		Walk(V(0, 0, 20));
 		Assert.Equal(Color.black, exit.Image.color);
 		Assert.True(Get<Dictionary<string, AudioSource>>(SoundManager.Instance, "sources")["Exit"].isPlaying);
-		Assert.Equal("MissionComplete", ActiveScene);
+		Assert.Equal("Debrief", ActiveScene);
 		Assert.True(Logged("level.complete"));
 		Assert.InRange(MissionTimer.GetLevelTime("Test"), 10.8f, 11);
 	}
