@@ -29,6 +29,11 @@ namespace Oblerio
             Application.logMessageReceived += Application_logMessageReceived;
         }
 
+        void OnDestroy()
+        {
+            Application.logMessageReceived -= Application_logMessageReceived;
+        }
+
         private void Application_logMessageReceived(string condition, string stackTrace, LogType type)
         {
             if (condition.IndexOf("Exception") > -1)

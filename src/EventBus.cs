@@ -58,9 +58,9 @@ namespace Oblerio
             }
 
             List<Action<System.Object>> list = subsctibtions[event_name];
-            // Iterates the live list. A handler that subscribes or unsubscribes to this same event
-            // during Trigger makes the enumeration throw.
-            foreach (var action in list)
+            // Iterates a copy, so a handler may subscribe or unsubscribe to this same event during
+            // Trigger; the handlers subscribed when Trigger began all run.
+            foreach (var action in list.ToArray())
             {
                 action(obj);
             }

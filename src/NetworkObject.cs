@@ -73,8 +73,8 @@ namespace Oblerio
             if (writer == null)
                 writer = new TpsNetworkWriter();
 
-            // Unlike InitDirectWriter, no SeekZero here, so these append to what the writer
-            // already holds.
+            // Write(NetworkMessageType) seeks to zero first, so each message starts the writer
+            // afresh, as InitDirectWriter's SeekZero does.
             writer.Write(type);
             writer.Write(UID);
             return writer;

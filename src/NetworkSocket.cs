@@ -3,6 +3,7 @@ using UnityEngine.Networking;
 using UnityEngine.Networking.Types;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Sockets;
 
 namespace Oblerio
@@ -134,7 +135,7 @@ namespace Oblerio
 				byte err;
 				NetworkTransport.GetBroadcastConnectionMessage(SocketID, broadcast_message_buffer, broadcast_message_size, out msgSizeOut, out err);
 
-				OnBroadcast(senderIp, senderPort, broadcast_message_buffer);
+				OnBroadcast(senderIp, senderPort, broadcast_message_buffer.Take(msgSizeOut).ToArray());
 			}
 		}
 
@@ -167,7 +168,10 @@ namespace Oblerio
 		protected virtual void OnDisconnectEvent(int recConnectionId, int recChannelId, byte[] recBuffer, int bufferSize, int dataSize, byte error)
 		{
 			Debug.Log("OnDisconnectEvent: " + recConnectionId);
-			var cn = Connections[recConnectionId];
+			// A failed connect attempt ends in a disconnect that no connect came before.
+			NetworkConnection cn;
+			if(!Connections.TryGetValue(recConnectionId, out cn))
+				return;
 			cn.Disconnect();
 			Connections.Remove(recConnectionId);
 		}
@@ -175,7 +179,7 @@ namespace Oblerio
 		protected virtual void OnDataEvent(int recConnectionId, int recChannelId, byte[] recBuffer, int bufferSize, int dataSize, byte error)
 		{
 			var cn = Connections[recConnectionId];
-			cn.Receive(recChannelId, recBuffer);
+			cn.Receive(recChannelId, recBuffer.Take(dataSize).ToArray());
 		}
 
 		public void Send(int connection_id, int channel_id, byte[] buffer)

@@ -131,9 +131,11 @@ namespace Oblerio
 
 		public static PoolItem Pool(string name, Vector3 pos, Quaternion rot)
 		{
-			// Pool returns null for an unknown name or a prefab without PoolItem, and Activate is
-			// then called on that null.
+			// Pool returns null for an unknown name or a prefab without PoolItem; that null is
+			// returned as it is.
 			var item = PoolManager.Pool(name);
+			if (item == null)
+				return null;
 			item.Activate(pos, rot);
 
 			return item;
@@ -142,6 +144,8 @@ namespace Oblerio
 		public static PoolItem Pool(string name, Vector3 pos, Quaternion rot, float autorelease)
 		{
 			var item = PoolManager.Pool(name);
+			if (item == null)
+				return null;
 			item.Activate(pos, rot);
 			item.AutoRelease(autorelease);
 

@@ -419,10 +419,11 @@ public class MultiplayerTests : MissionWorld
 		{
 			many = Make<ConnectToMany>();
 			many.Socket = new NetworkSocket();
-			many.Addresses = new[] { "127.0.0.1", "127.0.0.2" };
+			many.Addresses = new[] { "127.0.0.1", "127.0.0.2", "127.0.0.3" };
 			many.Port = port;
 		});
-		Until(() => many.Socket.Connections.Count == 2);
+		// Nothing listens on the third: its attempt fails, and throws nothing.
+		Until(() => many.Socket.Connections.Count == 2 && Log.Contains("OnDisconnectEvent: 3"));
 		Assert.Equal(new[] { "127.0.0.1:" + port, "127.0.0.2:" + port }, many.Socket.Connections.Values.Select(c => c.Address + ":" + c.Port).OrderBy(a => a));
 	}
 
@@ -791,11 +792,16 @@ public class MultiplayerTests : MissionWorld
 			list = Make<OpenGamesList>();
 			list.ButtonPrefab = prefab;
 		});
+		var heard = new List<byte[]>();
+		discovery.Socket.OnBroadcast += (ip, port, message) => heard.Add(message);
 		// On an address of its own, apart from any other server on this machine.
 		Host.NetworkAddress = "127.0.0.3";
 		Serve(RoomType.CaptureTheFlag, FreePort());
 		Until(() => list.GetComponentsInChildren<StartGameButton>().Any(b => b.name == "CaptureTheFlag"));
 		Assert.Equal("CaptureTheFlag", discovery.OpenGames["127.0.0.3"].Name);
+		var name = new UnityEngine.Networking.NetworkWriter();
+		name.Write("CaptureTheFlag");
+		Assert.Equal(name.ToArray(), heard.Last());
 
 		server.Stop();
 		Host.Run(3, true);

@@ -36,5 +36,12 @@ public class RemoteControlTests : World
 
 		server.Send(NetworkMessageType.StartMatch, "");
 		StepUntil(() => Log.Contains("RemoteControl | MessageHandler not defined | StartMatch"));
+
+		// A handler gets the message's own bytes: type and an empty string.
+		byte[] got = null;
+		Object.FindObjectOfType<RemoteControlConnection>().MessageHandlers.Add(NetworkMessageType.StopMatch, (c, reader, channel, data) => got = data);
+		server.Send(NetworkMessageType.StopMatch, "");
+		StepUntil(() => { server.Poll(); return got != null; });
+		Assert.Equal(new byte[] { (byte)NetworkMessageType.StopMatch, 0, 0 }, got);
 	}
 }

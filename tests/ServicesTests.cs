@@ -279,7 +279,10 @@ public class ServicesTests : World
 	public void EventBusDeliversToItsSubscribersUntilTheyLeave()
 	{
 		object seen = null;
-		Action<object> handler = o => seen = o;
+		Action<object> handler = o => seen = o, once = null;
+		once = o => EventBus.UnSubscribe("enemy.death", once);
+		// One that leaves while the event runs: the next still gets it.
+		EventBus.Subscribe("enemy.death", once);
 		EventBus.Subscribe("enemy.death", handler);
 		EventBus.Trigger("enemy.death", 7);
 		Assert.Equal(7, seen);
