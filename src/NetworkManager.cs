@@ -51,11 +51,11 @@ namespace Oblerio
         }
 
         /// <summary>
-        /// Removes by UID only, so any object carrying that UID clears the entry.
+        /// Removes the entry only when it is this object, so a duplicate UID leaves the registered one.
         /// </summary>
         public virtual void RemoveNetworkObject(NetworkObject obj)
         {
-            if (NetworkObjects.ContainsKey(obj.UID))
+            if (NetworkObjects.ContainsKey(obj.UID) && NetworkObjects[obj.UID] == obj)
             {
                 NetworkObjects.Remove(obj.UID);
             }

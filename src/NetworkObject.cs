@@ -114,9 +114,8 @@ namespace Oblerio
         {
             if (manager != null)
             {
-                // AsArray returns the writer's internal buffer, while the overload below uses
-                // ToArray.
-                manager.SendReliable(pi, writer.AsArray());
+                // ToArray gives the bytes written, not the writer's whole internal buffer.
+                manager.SendReliable(pi, writer.ToArray());
             }            
         }
 
