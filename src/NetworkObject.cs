@@ -73,8 +73,8 @@ namespace Oblerio
             if (writer == null)
                 writer = new TpsNetworkWriter();
 
-            // Unlike InitDirectWriter, no SeekZero here, so these append to what the writer
-            // already holds.
+            // Write(NetworkMessageType) seeks to zero first, so each message starts the writer
+            // afresh, as InitDirectWriter's SeekZero does.
             writer.Write(type);
             writer.Write(UID);
             return writer;
@@ -114,9 +114,8 @@ namespace Oblerio
         {
             if (manager != null)
             {
-                // AsArray returns the writer's internal buffer, while the overload below uses
-                // ToArray.
-                manager.SendReliable(pi, writer.AsArray());
+                // ToArray gives the bytes written, not the writer's whole internal buffer.
+                manager.SendReliable(pi, writer.ToArray());
             }            
         }
 
