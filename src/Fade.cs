@@ -36,6 +36,7 @@ namespace Oblerio
 				yield return null;
 				i += Time.unscaledDeltaTime * FadeSpeed;
 			}
+			FadeImage.color = to;
 			// Fading in hides the image at the end; fading out leaves it covering the view.
 			FadeImage.enabled = !disable_canvas;
 			if (callback != null) {

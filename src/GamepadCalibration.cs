@@ -271,7 +271,6 @@ namespace Oblerio {
 				// Cannot throw on a duplicate, because the polling loop only exits on a key not
 				// yet in used_keys.
 				used_keys.Add(pressed_key, button.Controll);
-				map.Buttons.Add(button.Controll, pressed_key);
 
 				GamePadIcon.BlinkOff(button.Image);
 				button.Image.color = GamePadIcon.DarkColor;
@@ -282,6 +281,10 @@ namespace Oblerio {
 				if (image_index == buttons.Length)
 				{
 					enabled = false;
+					// The keys join the mapping only now, so one cut off by a disconnect is never taken
+					// for a saved mapping.
+					foreach (var used in used_keys)
+						map.Buttons.Add(used.Value, used.Key);
 					GamepadMapping.Save();
 					GamepadsApi.UploadMapping();
 					NextScene();

@@ -37,8 +37,6 @@ namespace Oblerio {
 				Debug.Log("ShowTrace: normal == zero");
 			}
 
-			PlaySound(ShootSounds);
-
 			var t = 0f;
 			while (t < 1f) {
 				BulletTrace.SetWidth(Mathf.Lerp(StartWidth, 0, t), Mathf.Lerp(EndWidth, 0, t));

@@ -104,8 +104,8 @@ namespace Oblerio
             float target = SmoothMouse.Mouse.InputVector.x * RollScale;
 
             // && binds tighter than ||, so this reads (target > 3 and roll below target) or
-            // (target < 3 and roll above target).
-            if(target > 3 && current_roll < target || target < 3 && current_roll > target)
+            // (target < -3 and roll above target).
+            if(target > 3 && current_roll < target || target < -3 && current_roll > target)
                 current_roll_speed = Mathf.Lerp(current_roll_speed, RollSpeedIn, 0.1f);
             else
                 current_roll_speed = Mathf.Lerp(current_roll_speed, RollSpeedOut, 0.1f);

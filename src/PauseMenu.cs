@@ -89,6 +89,8 @@ namespace Oblerio
         {
             float fade_speed = 9f;
 
+            // Pause does nothing until the player has a body; time alone needs none.
+            if (!time_only && player == null) yield break;
             // Each call flips the state, so two calls in one frame cancel out.
             in_pause = !in_pause;
 

@@ -29,8 +29,9 @@ namespace Oblerio
 
             var worldMove = transform.TransformVector(move);
 
-            // Fixed blend factor of deltaTime times 1.
-            transform.rotation = Quaternion.Lerp(transform.rotation, Quaternion.Euler(worldMove), Time.deltaTime * 1);
+            // Fixed blend factor of deltaTime times 1. With no input there is no direction to face.
+            if (move.sqrMagnitude > 0)
+                transform.rotation = Quaternion.Lerp(transform.rotation, Quaternion.LookRotation(worldMove), Time.deltaTime * 1);
 
         }
     }

@@ -47,7 +47,7 @@ namespace Oblerio
                 {
                     LoadGame();
                     // Only stops this coroutine; LoadGame has already moved on to the next scene.
-                    yield return false;
+                    yield break;
                 }
             }
             

@@ -493,6 +493,14 @@ public class MenuTests : MissionWorld
 		var colors = Enumerable.Range(0, 10).Select(i => { Wait(0.1f); return icon.Action1.color; }).Distinct().ToList();
 		Assert.Equal(new[] { Color.grey, Color.white }, colors.OrderBy(c => c.r));
 		Assert.Equal(Color.grey, icon.Start.color);
+		// Cut off after two buttons, the calibration starts over from the first when the pad comes back.
+		Press(KeyCode.JoystickButton0);
+		Press(KeyCode.JoystickButton1);
+		Host.SetJoystickNames();
+		Wait(1.1f);
+		Host.SetJoystickNames("Pad X");
+		Wait(1.1f);
+		Assert.Contains("Gamepad Disconnected", Log);
 
 		Press(KeyCode.JoystickButton0);
 		Press(KeyCode.JoystickButton0);
@@ -686,6 +694,11 @@ public class MenuTests : MissionWorld
 		Assert.Equal((0.5f, -0.7f), (PlayerInput.GetAxis("MoveHorizontal").Value, PlayerInput.GetAxis("LookHorizontal").Value));
 		Assert.Contains("[PlayerInput.GetAction] no action: Screenshot", Log);
 		Assert.False(screenshot.enabled);
+		// A scene that holds the input object itself keeps the one from before and its actions.
+		Scene(() => Make<TpsMobilePlayerInput>());
+		Host.Step();
+		Assert.Single(Object.FindObjectsOfType<PlayerInput>());
+		Assert.Same(jump, PlayerInput.GetAction("Jump"));
 	}
 
 	[Fact]

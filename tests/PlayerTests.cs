@@ -90,6 +90,22 @@ public class PlayerTests : MissionWorld
 	}
 
 	[Fact]
+	public void Player03TurnsTheBodyLevelTowardTheMoveAxes()
+	{
+		Scene(() => Make<Animator>("Body").gameObject.AddComponent<Player03>());
+		var body = Object.FindObjectOfType<Player03>().transform;
+		Host.SetAxis("Horizontal", 1);
+		Wait(1);
+		Assert.Equal(1, body.GetComponent<Animator>().floats["speed"]);
+		Assert.Equal((0f, 0f), (body.eulerAngles.x, body.eulerAngles.z));
+		Assert.InRange(body.eulerAngles.y, 45, 135);
+		Host.SetAxis("Horizontal", 0);
+		float y = body.eulerAngles.y;
+		Wait(0.5f);
+		Assert.Equal(y, body.eulerAngles.y);
+	}
+
+	[Fact]
 	public void MouseAndGamepadTurnTheCameraWithinItsLimits()
 	{
 		Mission<SP01GameSession>();
@@ -433,9 +449,17 @@ public class PlayerTests : MissionWorld
 	[Fact]
 	public void PauseStopsTimeAndShowsTheMenuUntilBackOrTheResumeButton()
 	{
-		Mission<SP01GameSession>(s => PauseMenu());
+		Mission<SP01GameSession>(s =>
+		{
+			PauseMenu();
+			Object.FindObjectOfType<PlayerBodySpawn>().AutoSpawn = false;
+		});
 		var pause = Object.FindObjectOfType<PauseMenu>();
 		var resume = pause.transform.FindChild("Resume").GetComponent<UnpauseMenuButton>();
+		// Before the body spawns, Pause does nothing; the first press after it opens the menu.
+		Press(KeyCode.P);
+		Assert.Equal(1, GameTime.Scale);
+		PlayerBodySpawn.Spawn();
 		Assert.False(resume.gameObject.activeSelf);
 
 		Press(KeyCode.P);

@@ -228,6 +228,13 @@ public class ServicesTests : World
 		Assert.False(PlayerInput.GetAction("Shoot").IsPressed);
 		Assert.Null(PlayerInput.GetAction("Fly"));
 		Assert.Contains("[PlayerInput.GetAction] no action: Fly", Log);
+
+		// A scene that holds the input object itself, loaded again, keeps the first one and its actions.
+		Scene(() => Make<TpsStandalonePlayerInput>(), "Menu");
+		Host.LoadScene("Menu");
+		Host.Step();
+		Assert.Single(FindObjects<PlayerInput>());
+		Assert.Same(jump, PlayerInput.GetAction("Jump"));
 	}
 
 	[Fact]
