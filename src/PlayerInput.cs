@@ -30,5 +30,16 @@ namespace Oblerio {
 			Debug.Log("[PlayerInput.GetAxis] no axis: "+name);
 			return null;
 		}
+
+		/// <summary>
+		/// A scene that holds the input object, loaded again, brings a copy: the copy destroys its
+		/// object and returns true, and the one kept from before stays with its actions.
+		/// </summary>
+		protected bool DestroyIfCopy() {
+			if (FindObjectsOfType<PlayerInput>().Length <= 1)
+				return false;
+			Destroy(gameObject);
+			return true;
+		}
 	}
 }

@@ -12,12 +12,8 @@ namespace Oblerio
 		protected override void Awake()
 		{
 			base.Awake();
-			// A scene that holds this object, loaded again, brings a copy; the one kept from before stays.
-			if (FindObjectsOfType<PlayerInput>().Length > 1)
-			{
-				Destroy(gameObject);
+			if (DestroyIfCopy())
 				return;
-			}
 			// Kept across scene loads so the spawner finds this instance again instead of creating
 			// another.
 			DontDestroyOnLoad(this.gameObject);
