@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-/// <summary>The enemies, their shots and explosions, pooled with the player in a mission (shared/jobs.md section 5).</summary>
+/// <summary>The enemies, their shots and explosions, pooled with the player in a mission.</summary>
 public class EnemyTests : MissionWorld
 {
 	int health = 10;

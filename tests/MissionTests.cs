@@ -9,7 +9,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// The single-player missions, their sections and level props (shared/jobs.md sections 3.1 to 3.12), each played in a
+/// The single-player missions, their sections and level props, each played in a
 /// minimal scene through the player's own moves and shots.
 /// </summary>
 public class MissionTests : MissionWorld
