@@ -69,7 +69,7 @@ namespace Oblerio {
 		// Вызывается при столкновении с объектом или игроком
 		public void Explode() {
 			// Вызываем объект взрыва
-			GameObject explosion = Instantiate(ExplosionPrefab, transform.position, Quaternion.identity) as GameObject;
+			GameObject explosion = Instantiate(ExplosionPrefab, transform.position, Quaternion.identity);
 			
 			// Удаляем объект с частицами взрыва через 1.2 секунды
 			Destroy(explosion, 1.2f);

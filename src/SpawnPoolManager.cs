@@ -13,7 +13,7 @@ namespace Oblerio
 
 			if (target == null)
 			{
-				GameObject inst = (GameObject)GameObject.Instantiate(Prefab, Vector3.zero, Quaternion.identity);
+				GameObject inst = GameObject.Instantiate(Prefab, Vector3.zero, Quaternion.identity);
 				inst.name = Prefab.name;
 				target = inst.GetComponent<PoolManager>();
 			}
