@@ -8,7 +8,7 @@ namespace Oblerio {
     /// Places a copy of Source at this object's position and rotation when the scene loads.
     /// </summary>
     void Awake() {
-      GameObject obj = (GameObject) Instantiate(Source, transform.position, transform.rotation);
+      Instantiate(Source, transform.position, transform.rotation);
     }
   }
 }

@@ -91,7 +91,7 @@ namespace Oblerio
             next_shoot = Time.time + ShootInterval;
 
             // Spawned 2 units ahead of the pivot.
-            var s = PoolManager.Pool("enemy-05-bullet", RotationPivot.position + (RotationPivot.forward * 2), RotationPivot.rotation);
+            PoolManager.Pool("enemy-05-bullet", RotationPivot.position + (RotationPivot.forward * 2), RotationPivot.rotation);
         }
 
         void cast_sphere()

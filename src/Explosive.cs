@@ -30,7 +30,7 @@ namespace Oblerio
 
         private void Explode()
         {
-            var go = (GameObject)Instantiate(ExplosionPrefab, transform.position, transform.rotation);
+            Instantiate(ExplosionPrefab, transform.position, transform.rotation);
         }
     }
 }
