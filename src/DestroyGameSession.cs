@@ -26,10 +26,10 @@ namespace Oblerio
             }
         }
 
-        private void OnDestroyed(DestroyTarget pickup)
+        private void OnDestroyed(DestroyTarget target)
         {
             // Unsubscribes first so one target can count only once.
-            pickup.OnDestroy -= OnDestroyed;
+            target.OnDestroy -= OnDestroyed;
             TargetCountDestroyed++;
 
             if (TargetCountDestroyed == TargetCountTotal) Debug.Log("WIN!!!");
