@@ -13,7 +13,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Multiplayer on the game-server stand-in (issue 7, shared/jobs.md section 6). The server runs in this process; each
+/// Multiplayer on the game-server stand-in. The server runs in this process; each
 /// other player is a Peer: the engine stand-in and the game loaded again, apart, on the next loopback address.
 /// </summary>
 public class MultiplayerTests : MissionWorld

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>Remote control (shared/jobs.md section 8) against the remote-control server stand-in.</summary>
+/// <summary>Remote control against the remote-control server stand-in.</summary>
 public class RemoteControlTests : World
 {
 	[Fact]

@@ -8,7 +8,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The game's start and services (shared/jobs.md section 1).</summary>
+/// <summary>The game's start and services.</summary>
 public class ServicesTests : World
 {
 	static void ConfigScene(string url)
