@@ -26,8 +26,8 @@ namespace Oblerio
         /// </summary>
         void OnEnable()
         {
-            foreach (var defectLogRow in rows)
-                Destroy(defectLogRow.gameObject);
+            foreach (var row in rows)
+                Destroy(row.gameObject);
 
             rows.Clear();
         }
