@@ -239,23 +239,23 @@ namespace Oblerio
             int flag_id = reader.ReadInt32();
             Debug.Log("OnFlagDelivered: " + flag_id);
 
-            FlagBase enemy_base = null;
+            FlagBase delivered_base = null;
 
             if (Flag.net.UID == flag_id)
             {
-                enemy_base = this;
+                delivered_base = this;
                 SoundManager.Play("enemy_PatrolMech_ShootMissile", this.enemy_base.FlagPosition);
             }
             else
             {
-                enemy_base = this.enemy_base;
+                delivered_base = this.enemy_base;
                 SoundManager.Play("enemy_PatrolMech_ShootMissile", FlagPosition);
             }
 
-            PoolManager.Pool(enemy_base.FlagFX, this.FlagPosition, Quaternion.identity);
-            PoolManager.Pool(enemy_base.FlagFX, this.enemy_base.FlagPosition, Quaternion.identity);
+            PoolManager.Pool(delivered_base.FlagFX, this.FlagPosition, Quaternion.identity);
+            PoolManager.Pool(delivered_base.FlagFX, this.enemy_base.FlagPosition, Quaternion.identity);
 
-            enemy_base.RestoreFlag();
+            delivered_base.RestoreFlag();
         }
 
         /// <summary>
