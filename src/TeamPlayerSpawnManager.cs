@@ -40,8 +40,7 @@ namespace Oblerio
             // Random.Range excludes its upper bound, so index stays within 0..Count-1. If no point
             // has the team, Count is 0 and the lookup throws.
             int index = Random.Range(0, team_points.Count);
-            Transform resume = team_points[index];
-            return resume;
+            return team_points[index];
         }
 
         void OnLocalPlayerSpawn()
