@@ -77,8 +77,7 @@ namespace Oblerio
 		{
 			if(LocalPlayer == null)
 			{
-				var room_id = reader.ReadInt32();
-				RoomId = room_id;
+				RoomId = reader.ReadInt32();
 				Debug.Log("OnJoinRoom: " + RoomId);
 				OnJoinedToRoom?.Invoke();
 
