@@ -28,10 +28,10 @@ namespace Oblerio
 					return null;
 
 				var i = 0;
-				foreach(var kv in Values)
+				foreach(var player in Values)
 				{
 					if(i == index)
-						return kv;
+						return player;
 					i++;
 				}
 				return null;

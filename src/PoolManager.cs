@@ -49,10 +49,10 @@ namespace Oblerio
 		/// </summary>
 		void OnChangeScene()
 		{
-			foreach (var i in Pools)
+			foreach (var pool in Pools)
 			{
-				foreach (var j in i.Value.instances)
-					j.Release();
+				foreach (var item in pool.Value.instances)
+					item.Release();
 			}
 		}
 
