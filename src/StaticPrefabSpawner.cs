@@ -24,7 +24,7 @@ namespace Oblerio
 		/// </summary>
 		protected virtual T Spawn()
 		{
-			var inst = (GameObject)Instantiate(Prefab, Vector3.zero, Quaternion.identity);
+			var inst = Instantiate(Prefab, Vector3.zero, Quaternion.identity);
 			inst.name = Prefab.name;
 			return inst.GetComponent<T>();
 		}
