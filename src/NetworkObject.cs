@@ -25,7 +25,7 @@ namespace Oblerio
             get
             {
                 // A nonzero ID overrides the assigned uid; uid stays -1 until set.
-                return (int)ID == 0 ? uid : (int)ID;
+                return ID == RoomObjectID.None ? uid : (int)ID;
             }
             set
             {
