@@ -28,10 +28,10 @@ namespace Oblerio
 					return null;
 
 				var i = 0;
-				foreach(var kv in Values)
+				foreach(var player in Values)
 				{
 					if(i == index)
-						return kv;
+						return player;
 					i++;
 				}
 				return null;
@@ -77,8 +77,7 @@ namespace Oblerio
 		{
 			if(LocalPlayer == null)
 			{
-				var room_id = reader.ReadInt32();
-				RoomId = room_id;
+				RoomId = reader.ReadInt32();
 				Debug.Log("OnJoinRoom: " + RoomId);
 				OnJoinedToRoom?.Invoke();
 
