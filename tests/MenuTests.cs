@@ -10,7 +10,7 @@ using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
-/// <summary>Menus, store and settings (shared/jobs.md sections 2 and 7), driven by gaze and the host's input.</summary>
+/// <summary>Menus, store and settings, driven by gaze and the host's input.</summary>
 public class MenuTests : MissionWorld
 {
 	static PlayerCamera Cam { get { return Object.FindObjectOfType<PlayerCamera>(); } }

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
-/// <summary>The player in a mission (shared/jobs.md sections 3.0 and 4).</summary>
+/// <summary>The player in a mission.</summary>
 public class PlayerTests : MissionWorld
 {
 	[Fact]
