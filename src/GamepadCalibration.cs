@@ -79,20 +79,19 @@ namespace Oblerio {
 			// set key codes to list
 			foreach (KeyCode code in all_keys)
 			{
-				bool skip = true;
+				bool keep = true;
 				string name = code.ToString();
 				foreach (string ex in exclus)
 				{
 					if (name.IndexOf(ex) > -1)
 					{
-						// Here "skip" true means keep the key; a name match sets it false, so the
-						// key is left out.
-						skip = false;
+						// A name match sets it false, so the key is left out.
+						keep = false;
 						break;
 					}
 				}
 
-				if (skip)
+				if (keep)
 				{
 					list.Add(code);
 				}
