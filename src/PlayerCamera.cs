@@ -56,16 +56,16 @@ namespace Oblerio
 		public void UpdateClipPlanePoints(Vector3 pos)
 		{
 			var bottom_right = pos + Direction.right * Width - Direction.up * Height;
-			var point0 = ClipPlanePoints[0] = bottom_right;
+			ClipPlanePoints[0] = bottom_right;
 
 			var bottom_left = bottom_right + Direction.right * -(Width * 2.0f);
-			var point1 = ClipPlanePoints[1] = bottom_left;
+			ClipPlanePoints[1] = bottom_left;
 
 			var top_right = bottom_right + Direction.up * (Height * 2.0f);
-			var point2 = ClipPlanePoints[2] = top_right;
+			ClipPlanePoints[2] = top_right;
 
-			var top_left = point2 + Direction.right * -(Width * 2.0f);
-			var point3 = ClipPlanePoints[3] = top_left;
+			var top_left = top_right + Direction.right * -(Width * 2.0f);
+			ClipPlanePoints[3] = top_left;
 			// Draws every pair of corners; Debug lines show only in the editor.
 			for ( int i = 0; i < 4; i++ )
 			{
