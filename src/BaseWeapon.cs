@@ -69,7 +69,7 @@ namespace Oblerio {
 		protected void CreateHit (Vector3 pos, Vector3 normal) {
 
 			// The effect sits 0.1 units off the surface and faces along the normal.
-			PoolItem obj = PoolManager.Pool(HitPrefabName, pos + normal/10f, Quaternion.LookRotation(normal));
+			PoolManager.Pool(HitPrefabName, pos + normal/10f, Quaternion.LookRotation(normal));
 		}
 		protected bool ValidToApplyHit (Collider collider) {
 			// Hits on the local player and on same-team remote players are ignored; outside team
