@@ -37,7 +37,7 @@ namespace Oblerio
 
 			// Half the vertical FOV in radians; e.g. 60° and near 0.3 gives Height 0.3·tan 30° ≈
 			// 0.173, Width = aspect·Height.
-			var v = (cam.fieldOfView/2) * 0.017453292f;
+			var v = (cam.fieldOfView/2) * Mathf.Deg2Rad;
 			Height = cam.nearClipPlane * Mathf.Tan(v);
 			Width = (cam.aspect * Height);
 
