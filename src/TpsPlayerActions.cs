@@ -70,9 +70,9 @@ namespace Oblerio
 			return action;
 		}
 
-		InputControlBase CreatePlayerAction(string name, PlayerAction a1, PlayerAction a2)
+		InputControlBase CreatePlayerAction(string name, PlayerAction negative_action, PlayerAction positive_action)
 		{
-			var action = CreateOneAxisPlayerAction(a1, a2);
+			var action = CreateOneAxisPlayerAction(negative_action, positive_action);
 
 			var sp = new StandalonePlayerInputAction(action);
 			PlayerInput.actions.Add(name, sp);
