@@ -50,7 +50,7 @@ namespace Oblerio
 	        }
 			
 			// Spawn
-            var cam = (GameObject)Instantiate(target_prefab, transform.position, transform.rotation);
+            var cam = Instantiate(target_prefab, transform.position, transform.rotation);
             if (transform.parent != null) {
                 cam.transform.SetParent(transform.parent);
             }

@@ -27,7 +27,7 @@ namespace Oblerio
 			}
 
 			// Spawn
-			var cam = (GameObject)Instantiate(target_prefab, transform.position, transform.rotation);
+			var cam = Instantiate(target_prefab, transform.position, transform.rotation);
 		}
 	}
 }

@@ -26,7 +26,7 @@ namespace Oblerio
 			prefab = Application.platform == RuntimePlatform.Android ? MobilePrefab : StandalonePrefab;
 #endif
 
-            var inst = (GameObject)Instantiate(prefab, Vector3.zero, Quaternion.identity);
+            var inst = Instantiate(prefab, Vector3.zero, Quaternion.identity);
             inst.name = prefab.name;
             return inst.GetComponent<PlayerInput>();
         }

@@ -30,7 +30,7 @@ namespace Oblerio
 
             // The menu camera spawn is added as a child after the hide loop, so it is not hidden
             // by it but deactivated here.
-            var obj = Instantiate(CameraSpawnPrefab.gameObject) as GameObject;
+            var obj = Instantiate(CameraSpawnPrefab.gameObject);
             obj.transform.SetParent(transform, false);
             obj.SetActive(false);
 

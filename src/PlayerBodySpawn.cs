@@ -28,7 +28,7 @@ namespace Oblerio
                 // Calling Spawn again returns the existing body instead of making a second one.
                 if (spawner.spawned_object == null)
                 {
-                    var object_ = (GameObject)Instantiate(spawner.Prefab, spawner.transform.position, spawner.transform.rotation);
+                    var object_ = Instantiate(spawner.Prefab, spawner.transform.position, spawner.transform.rotation);
                     spawner.Spawned(object_.GetComponent<LocalPlayer>());
                 }
                 return spawner.spawned_object;

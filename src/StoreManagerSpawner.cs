@@ -22,7 +22,7 @@ namespace Oblerio
 
                 if (prefab_to_spawn != null)
                 {
-                    GameObject store_go = (GameObject)Instantiate(prefab_to_spawn, Vector3.zero, Quaternion.identity);
+                    GameObject store_go = Instantiate(prefab_to_spawn, Vector3.zero, Quaternion.identity);
                     return store_go.GetComponent<StoreManager>();
                 }
             }
