@@ -37,19 +37,23 @@ namespace Oblerio
             // RespawnSequence, so the spawn must not fire before Awake finishes.
             PlayerBodySpawn.OnLocalPlayerSpawn(OnPlayerBodySpawn);
 
-            // Checks with Unity's ==, not ??: a component missing from the object may come back as
-            // a placeholder that only == takes for null.
-            SpawnManager = GetComponent<PlayerSpawnManager>();
-            if (SpawnManager == null) SpawnManager = gameObject.AddComponent<PlayerSpawnManager>();
-            RespawnSequence = GetComponent<RespawnSequence>();
-            if (RespawnSequence == null) RespawnSequence = gameObject.AddComponent<RespawnSequence>();
-            CompleteSequence = GetComponent<CompleteSequence>();
-            if (CompleteSequence == null) CompleteSequence = gameObject.AddComponent<CompleteSequence>();
-            GameOverSequence = GetComponent<GameOverSequence>();
-            if (GameOverSequence == null) GameOverSequence = gameObject.AddComponent<GameOverSequence>();
+            SpawnManager = GetOrAddComponent<PlayerSpawnManager>();
+            RespawnSequence = GetOrAddComponent<RespawnSequence>();
+            CompleteSequence = GetOrAddComponent<CompleteSequence>();
+            GameOverSequence = GetOrAddComponent<GameOverSequence>();
 
-            Timer = GetComponent<MissionTimer>();
-            if (Timer == null) Timer = gameObject.AddComponent<MissionTimer>();
+            Timer = GetOrAddComponent<MissionTimer>();
+        }
+
+        /// <summary>
+        /// Checks with Unity's ==, not ??: a component missing from the object may come back as a
+        /// placeholder that only == takes for null.
+        /// </summary>
+        T GetOrAddComponent<T>() where T : Component
+        {
+            var component = GetComponent<T>();
+            if (component == null) component = gameObject.AddComponent<T>();
+            return component;
         }
 
         protected virtual void OnPlayerBodySpawn(LocalPlayer player)
