@@ -73,8 +73,6 @@ public class MenuTests : MissionWorld
 		Wait(0.2f);
 	}
 
-	static void Press(KeyCode key) { Host.SetKey(key, true); Host.Step(); Host.SetKey(key, false); Host.Step(); }
-
 	static void Click(Component target) { Look(target); Press(KeyCode.Space); }
 
 	static bool Playing(string clip) { return Object.FindObjectsOfType<AudioSource>().Any(s => s.clip.name == clip && s.isPlaying); }

@@ -143,18 +143,10 @@ public class MultiplayerTests : MissionWorld
 		camera.Direction.rotation = Quaternion.LookRotation(button.transform.position - camera.Position.position);
 		Host.Step(3);
 		Assert.Equal(Color.white, button.Text.color);
-		Click(KeyCode.Mouse0);
+		Press(KeyCode.Mouse0);
 	}
 
-	static void Press(int key) { Click((KeyCode)key); }
-
-	static void Click(KeyCode key)
-	{
-		Host.SetKey(key, true);
-		Host.Step();
-		Host.SetKey(key, false);
-		Host.Step();
-	}
+	static void PressKey(int key) { Press((KeyCode)key); }
 
 	static T Find<T>() where T : Object
 	{
@@ -439,7 +431,7 @@ public class MultiplayerTests : MissionWorld
 		Assert.Equal((1001, new Vector3(0, 0, 10)), (body.GetComponent<NetworkObject>().UID, body.transform.position));
 
 		peer.Call(nameof(Teleport), 4f, 0f, 10f);
-		peer.Call(nameof(Press), (int)KeyCode.Space);
+		peer.Call(nameof(PressKey), (int)KeyCode.Space);
 		bool flew = false;
 		Until(() => (flew |= body.transform.position.y > 0.5f && !move.IsGrounded) && move.IsGrounded && Vector3.Distance(body.transform.position, new Vector3(4, 0, 10)) < 0.1f);
 
@@ -658,12 +650,12 @@ public class MultiplayerTests : MissionWorld
 			return watched.GetComponent<NetworkObject>().UID;
 		}
 		var first = Watched();
-		Click(KeyCode.Mouse0);
+		Press(KeyCode.Mouse0);
 		Assert.NotEqual(first, Watched());
-		Click(KeyCode.Mouse0);
+		Press(KeyCode.Mouse0);
 		Assert.Equal(first, Watched());
 
-		Click(KeyCode.Escape);
+		Press(KeyCode.Escape);
 		Assert.False(spectate.enabled);
 		Assert.DoesNotContain(Object.FindObjectsOfType<AlignSpectatorCamera>(), a => a.enabled);
 		Assert.True(Find<PlayerCamera>().Aim.gameObject.activeSelf);
@@ -742,12 +734,12 @@ public class MultiplayerTests : MissionWorld
 			buttons = Child(menu.gameObject, "Buttons", Vector3.zero);
 		});
 		Assert.Null(Player);
-		Click(KeyCode.P);
+		Press(KeyCode.P);
 		Assert.False(buttons.activeSelf);
 		Until(() => Player != null);
 		Run(0.5f);
 
-		Click(KeyCode.P);
+		Press(KeyCode.P);
 		Assert.Equal((false, false, 1f), (Player.Camera.gameObject.activeSelf, Player.Shoot.enabled, Time.timeScale));
 		Assert.True(buttons.activeSelf);
 		Host.SetKey(KeyCode.W, true);
@@ -755,7 +747,7 @@ public class MultiplayerTests : MissionWorld
 		Host.SetKey(KeyCode.W, false);
 		Assert.Equal(0, Player.transform.position.z, 2);
 
-		Click(KeyCode.P);
+		Press(KeyCode.P);
 		Assert.True(Player.Camera.gameObject.activeSelf);
 		Assert.False(Player.Shoot.enabled);
 		Run(0.2f);

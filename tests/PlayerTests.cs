@@ -438,14 +438,6 @@ public class PlayerTests : MissionWorld
 		Make<PauseMenuSpawn>().Prefab = menu;
 	}
 
-	static void Press(KeyCode key)
-	{
-		Host.SetKey(key, true);
-		Host.Step();
-		Host.SetKey(key, false);
-		Host.Step(2);
-	}
-
 	[Fact]
 	public void PauseStopsTimeAndShowsTheMenuUntilBackOrTheResumeButton()
 	{
@@ -457,12 +449,12 @@ public class PlayerTests : MissionWorld
 		var pause = Object.FindObjectOfType<PauseMenu>();
 		var resume = pause.transform.FindChild("Resume").GetComponent<UnpauseMenuButton>();
 		// Before the body spawns, Pause does nothing; the first press after it opens the menu.
-		Press(KeyCode.P);
+		Press(KeyCode.P, 2);
 		Assert.Equal(1, GameTime.Scale);
 		PlayerBodySpawn.Spawn();
 		Assert.False(resume.gameObject.activeSelf);
 
-		Press(KeyCode.P);
+		Press(KeyCode.P, 2);
 		Assert.Equal(0, GameTime.Scale);
 		Assert.False(Player.Camera.gameObject.activeSelf);
 		Assert.True(resume.gameObject.activeSelf);
@@ -472,12 +464,12 @@ public class PlayerTests : MissionWorld
 		Assert.Equal(z, Player.transform.position.z);
 		Host.SetKey(KeyCode.W, false);
 
-		Press(KeyCode.Escape);
+		Press(KeyCode.Escape, 2);
 		Assert.Equal(1, GameTime.Scale);
 		Assert.True(Player.Camera.gameObject.activeSelf);
 		Assert.False(resume.gameObject.activeSelf);
 
-		Press(KeyCode.P);
+		Press(KeyCode.P, 2);
 		resume.Click();
 		Host.Step(2);
 		Assert.Equal(1, GameTime.Scale);
@@ -520,10 +512,10 @@ public class PlayerTests : MissionWorld
 		Assert.Equal(1 / 3f, GameTime.Scale, 3);
 		Assert.Equal(Color.red, text.color);
 		// Paused in the slow motion, the game stays paused; the recovery goes on after the pause.
-		Press(KeyCode.P);
+		Press(KeyCode.P, 2);
 		Host.Step(150);
 		Assert.Equal(0, GameTime.Scale);
-		Press(KeyCode.Escape);
+		Press(KeyCode.Escape, 2);
 		Assert.InRange(GameTime.Scale, 0.3f, 0.5f);
 		Host.Step(150);
 		Assert.Equal(1, GameTime.Scale);

@@ -90,4 +90,13 @@ public abstract class World : IDisposable
 	{
 		Host.Step((int)Math.Ceiling(seconds / Host.FrameTime));
 	}
+
+	/// <summary>Holds the key down for one frame, lets it go, then steps the frames after.</summary>
+	protected static void Press(KeyCode key, int frames_after = 1)
+	{
+		Host.SetKey(key, true);
+		Host.Step();
+		Host.SetKey(key, false);
+		Host.Step(frames_after);
+	}
 }
